@@ -1,0 +1,3 @@
+namespace TordaNia {
+    public delegate void CarouselEventHandler(object sender, CarouselEventArgs args);
+}

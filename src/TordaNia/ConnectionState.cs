@@ -1,0 +1,8 @@
+namespace TordaNia {
+    public enum ConnectionState
+    {
+        Disconnected,
+        Connecting,
+        Connected
+    }
+}

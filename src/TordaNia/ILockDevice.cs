@@ -1,0 +1,7 @@
+namespace TordaNia {
+    //Defines callbacks for a carousel device.
+    public interface ILockDevice
+    {
+        void OpenIfUnlocked();
+    } 
+}

@@ -1,0 +1,7 @@
+namespace TordaNia
+{
+    /// <summary>
+    /// Used for firing Mini Tray Button events.
+    /// </summary>
+    public delegate void MTBEventHandler(MiniTrayButton sender);
+}

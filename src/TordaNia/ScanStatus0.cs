@@ -1,0 +1,14 @@
+using System;
+
+namespace TordaNia {
+    /// <summary>
+    /// Status for a rewritten mini tray.
+    /// </summary>
+    [Flags]
+    public enum ScanStatus0 : byte
+    {
+        None = 0x00,
+        TrayPressed = 0x02,
+        TrayClosed = 0x01
+    }
+}

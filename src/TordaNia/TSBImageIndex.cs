@@ -1,0 +1,12 @@
+namespace TordaNia
+{
+    /// <summary>
+    /// Represents the ToolStripButton image index values.
+    /// </summary>
+    internal enum TSBImageIndex
+    {
+        InRange = 0,
+        OutOfRangeTiming = 1,
+        OutOfRange = 2
+    }
+}

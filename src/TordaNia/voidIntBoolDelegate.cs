@@ -1,0 +1,4 @@
+namespace TordaNia
+{
+    public delegate void voidIntBoolDelegate(int p, bool a);
+}

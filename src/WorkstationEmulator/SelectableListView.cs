@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+
+namespace TordaNia
+{
+    class SelectableListView : ListView
+    {
+        public SelectableListView() {}
+    }
+}
