@@ -38,13 +38,13 @@ namespace TordaNia
 			return true;
 		}
 
-		public void SendCommandReply(ErrorCode errorCode, object[] replyParams)
+		public void SendCommandReply(ErrorCode errorCode, params object[] replyParams)
 		{
 			if (CurrentCommandPacket == null) { throw new InvalidOperationException("There is no current command packet"); }
 			Connection.SendCommandResponse(CurrentCommandPacket, errorCode, replyParams);
 		}
 
-		public void SendException(uint deviceID, ExceptionType exceptionType, object[] exceptionParams)
+		public void SendException(uint deviceID, ExceptionType exceptionType, params object[] exceptionParams)
 		{
 			Connection.SendException(deviceID, exceptionType, exceptionParams);
 		}

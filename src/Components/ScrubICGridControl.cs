@@ -22,9 +22,9 @@ namespace TordaNia
 
             static ScrubICCell()
             {
-                Icon icon = new Icon(typeof(TordaNiaForm), "locked.ico");
+                Icon icon = new Icon(typeof(PyxiSimForm), "locked.ico");
                 bitmapLocked = icon.ToBitmap();
-                icon = new Icon(typeof(TordaNiaForm), "unlocked.ico");
+                icon = new Icon(typeof(PyxiSimForm), "unlocked.ico");
                 bitmapUnlocked = icon.ToBitmap();
             }
 

@@ -36,12 +36,12 @@ namespace TordaNia
 			InitializeComponent();
 
 			// Add 'Hexadecimal' or 'Octal' to the type of number displayed on the form
-			string strNumberMode = TordaNiaForm.Options.RFID.tagDisplayFormat == Options.TagDisplayFormat.Hexadecimal ? 
+			string strNumberMode = PyxiSimForm.Options.RFID.tagDisplayFormat == Options.TagDisplayFormat.Hexadecimal ? 
 				" (Hexadecimal)" : " (Octal)";
 			this.Text += strNumberMode;
 
 			this.numericUpDownStartingID.Value = RFIDCabinetDevice.NextAvailableTagID(defaultStartID); 
-			this.numericUpDownStartingID.Hexadecimal = TordaNiaForm.Options.RFID.tagDisplayFormat == Options.TagDisplayFormat.Hexadecimal;
+			this.numericUpDownStartingID.Hexadecimal = PyxiSimForm.Options.RFID.tagDisplayFormat == Options.TagDisplayFormat.Hexadecimal;
 		}
 
 		private void radioButtonRange_CheckedChanged(object sender, System.EventArgs e)

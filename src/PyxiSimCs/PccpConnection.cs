@@ -690,7 +690,7 @@ namespace TordaNia
 				BusType = commandMessage.BusType,
 				DeviceID = commandMessage.DeviceID,
 				MessageNumber = commandMessage.MessageNumber,
-				MessageCode = error
+				MessageCode = (DeviceReplyCode)error
 			};
 
 			if (responseParams != null)

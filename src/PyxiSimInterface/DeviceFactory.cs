@@ -148,7 +148,7 @@ namespace TordaNia
             return null;
         }
 
-        public static PyxiSimLib.DeviceControl CreateDevice(DeviceTypes dt, DeviceBusType busType, uint deviceID)
+        public static DeviceControl CreateDevice(DeviceTypes dt, DeviceBusType busType, uint deviceID)
         {
             if (deviceID == 0)
             {
@@ -161,7 +161,7 @@ namespace TordaNia
             return dc;
         }
 
-        public static PyxiSimLib.DeviceControl CreateDevice(DeviceTypes dt, uint deviceID)
+        public static DeviceControl CreateDevice(DeviceTypes dt, uint deviceID)
         {
             if (deviceID == 0)
             {
@@ -186,7 +186,7 @@ namespace TordaNia
             foreach (Type t in Assembly.GetExecutingAssembly().GetTypes())
             {
 
-                if (t.IsSubclassOf(typeof(PyxiSimLib.DeviceControl)))
+                if (t.IsSubclassOf(typeof(DeviceControl)))
                 {
                     object[] attrs = t.GetCustomAttributes(typeof(DeviceAttribute), false);
                     if (attrs.Length > 0)

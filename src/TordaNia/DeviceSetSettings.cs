@@ -129,8 +129,8 @@ namespace TordaNia
             explicitDisconnect = true;
             Connection.Disconnect();
             Connection.ClearConnectors();
-            TordaNiaForm.ActiveForm.SetConnectionStatus(string.Empty, StatusLevel.None);
-            TordaNiaForm.ActiveForm.SetApplicationSyncStatus(string.Empty, StatusLevel.None);
+            PyxiSimForm.ActiveForm.SetConnectionStatus(string.Empty, StatusLevel.None);
+            PyxiSimForm.ActiveForm.SetApplicationSyncStatus(string.Empty, StatusLevel.None);
         }
 
         protected override void Dispose(bool disposing)
@@ -285,7 +285,7 @@ namespace TordaNia
             if (!this.IsHandleCreated)
                 return;
 
-            if (e.CurrentState == ConnectionState.IDLE)
+            if (e.CurrentState == ConnectionState.Disconnected)
             {
                 OnDisconnect();
                 if (!explicitDisconnect && checkBoxAutoConnect.Checked)
@@ -383,7 +383,7 @@ namespace TordaNia
                 }
                 else
                 {
-                    TordaNiaForm.ActiveForm.SetApplicationSyncStatus(string.Empty, StatusLevel.None);
+                    PyxiSimForm.ActiveForm.SetApplicationSyncStatus(string.Empty, StatusLevel.None);
                     buttonDBSSettings.Enabled = false;
                 }
             }

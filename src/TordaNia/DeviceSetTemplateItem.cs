@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System;
 using System.Collections.Generic;
-using TordaNiaLib;
+using PyxiSimLib;
 
 namespace TordaNia
 {

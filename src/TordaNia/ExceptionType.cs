@@ -46,7 +46,8 @@ namespace TordaNia
         TagRemoved = 0x3F,
         CommandCompleted = 0x40,
         CabinetControllerInformation = 0x100,
-        CabinetControllerReadyForGetConfigurationCommand = 0x101
+        CabinetControllerReadyForGetConfigurationCommand = 0x101,
+        StartOfDay = 0x102
 
     }
 }

@@ -28,7 +28,7 @@ namespace TordaNia
         /// </summary>
         /// <param name="errorCode">The ErrorCode to send in the reply.</param>
         /// <param name="replyParams">The parameters to send in the reply.</param>
-        void SendCommandReply(ErrorCode errorCode, object[] replyParams);
+        void SendCommandReply(ErrorCode errorCode, params object[] replyParams);
 
         /// <summary>
         /// Sends an exception to the device/PCL.
@@ -36,7 +36,7 @@ namespace TordaNia
         /// <param name="deviceID">The device id of the device sending the exception.</param>
         /// <param name="exceptionType">The exception type sent.</param>
         /// <param name="exceptionParams">The exception paramaters sent.</param>
-        void SendException(UInt32 deviceID, ExceptionType exceptionType, object[] exceptionParams);
+        void SendException(UInt32 deviceID, ExceptionType exceptionType, params object[] exceptionParams);
 
         /// <summary>
         /// This method is used to send low speed serial bus exceptions to the subscribers of this class.

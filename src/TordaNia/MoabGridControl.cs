@@ -361,7 +361,7 @@ namespace TordaNia
                     {
                         paste = true;
                         if (!checkOnly)
-                            this.InsertCubie(this.Selection, cubie, TordaNiaForm.Options.Cubie.insertOnDrop);
+                            this.InsertCubie(this.Selection, cubie, PyxiSimForm.Options.Cubie.insertOnDrop);
                     }
                 }
             }
@@ -404,7 +404,7 @@ namespace TordaNia
         private void InsertCubie(int position0, Cubie cubie, bool latch)
         {
             // Allocate a unique serial number for the cubie
-            if (!TordaNiaForm.Options.Cubie.AllowDuplicateSerialNumbers(cubie.Type) && SerialNumberManager.SerialNumberIsAllocated(cubie.SerialNumber))
+            if (!PyxiSimForm.Options.Cubie.AllowDuplicateSerialNumbers(cubie.Type) && SerialNumberManager.SerialNumberIsAllocated(cubie.SerialNumber))
                 cubie.SerialNumber = Cubie.GetNextSerialNumber(cubie.Type);
 
             // Copy the cubie to the position.
@@ -478,7 +478,7 @@ namespace TordaNia
                 if (dlg.ShowDialog(this) == DialogResult.OK)
                 {
                     this.cells[this.Selection].Cubie = dlg.Cubie;
-                    if (TordaNiaForm.Options.Cubie.insertOnDrop)
+                    if (PyxiSimForm.Options.Cubie.insertOnDrop)
                         this.cells[this.Selection].InsertCubie();
                 }
             }
@@ -525,7 +525,7 @@ namespace TordaNia
 
         private void CubieProperties_Clicked(object sender, EventArgs e)
         {
-            TordaNiaForm.Options.GetCubiePropertiesViewer(cells[this.Selection].Cubie).Show();
+            PyxiSimForm.Options.GetCubiePropertiesViewer(cells[this.Selection].Cubie).Show();
         }
 
         private void Failures_Clicked(object sender, EventArgs e)
@@ -662,7 +662,7 @@ namespace TordaNia
             {
                 this.notifyPosition = value;
 
-                if (TordaNiaForm.Options.Cubie.autoSetOpenToNotify)
+                if (PyxiSimForm.Options.Cubie.autoSetOpenToNotify)
                     this.OpenToNotifyPosition();
                 else
                     this.CheckNotifyPosition();
@@ -1179,7 +1179,7 @@ namespace TordaNia
             {
                 // If copying from a file then reallocate a serial number when the one on the file has been used
                 // already to eliminate serial number collisions.
-                if (!TordaNiaForm.Options.Cubie.allowCubieDuplicateSerialNumbers && SerialNumberManager.AllocationsWithSerialNumber(this.dragCubie.SerialNumber) > 1)
+                if (!PyxiSimForm.Options.Cubie.allowCubieDuplicateSerialNumbers && SerialNumberManager.AllocationsWithSerialNumber(this.dragCubie.SerialNumber) > 1)
                 {
                     this.dragCubie.ReleaseSerialNumber();
                     this.dragCubie.SerialNumber = Cubie.GetNextSerialNumber(this.dragCubie.Type);
@@ -1190,7 +1190,7 @@ namespace TordaNia
             }
 
             this.Selection = this.dragPosition;
-            if (TordaNiaForm.Options.Cubie.insertOnDrop)
+            if (PyxiSimForm.Options.Cubie.insertOnDrop)
                 this.cells[this.Selection].InsertCubie();
             this.Invalidate();
             this.EndDrag();
@@ -1210,7 +1210,7 @@ namespace TordaNia
                 // If moving from a file then reallocate a serial number when the one on the file has been used
                 // already to eliminate serial number collisions. This makes the file name no longer serve as
                 // a serial number, but the same will be true when adopted by the physical device.
-                if (!TordaNiaForm.Options.Cubie.allowCubieDuplicateSerialNumbers && SerialNumberManager.AllocationsWithSerialNumber(this.dragCubie.SerialNumber) > 1)
+                if (!PyxiSimForm.Options.Cubie.allowCubieDuplicateSerialNumbers && SerialNumberManager.AllocationsWithSerialNumber(this.dragCubie.SerialNumber) > 1)
                 {
                     this.dragCubie.ReleaseSerialNumber();
                     this.dragCubie.SerialNumber = Cubie.GetNextSerialNumber(this.dragCubie.Type);
@@ -1221,7 +1221,7 @@ namespace TordaNia
             }
             if (this.dropFile != string.Empty) File.Delete(this.dropFile);
             this.Selection = this.dragPosition;
-            if (TordaNiaForm.Options.Cubie.insertOnDrop)
+            if (PyxiSimForm.Options.Cubie.insertOnDrop)
                 this.cells[this.Selection].InsertCubie();
             this.Invalidate();
             this.EndDrag();
@@ -1368,9 +1368,9 @@ namespace TordaNia
             /// </summary>
             static MoabCell()
             {
-                Icon lockedIcon = new Icon(typeof(TordaNiaForm), "locked.ico");
+                Icon lockedIcon = new Icon(typeof(PyxiSimForm), "locked.ico");
                 bitmapLocked = lockedIcon.ToBitmap();
-                Icon unlockedIcon = new Icon(typeof(TordaNiaForm), "unlocked.ico");
+                Icon unlockedIcon = new Icon(typeof(PyxiSimForm), "unlocked.ico");
                 bitmapUnlocked = unlockedIcon.ToBitmap();
             }
 

@@ -11,8 +11,8 @@ namespace TordaNia
 {
 	public class Options
 	{
-		const string filename = @"\PyxiSim.opt";
-		private static string Filename { get { return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\PyxiSim\" + filename; } }
+		const string filename = "PyxiSim.opt";
+		private static string Filename { get { return Path.Combine(PyxiSimForm.UserFilePath, filename); } }
 		static Options()
 		{
 			GetPropertiesViewers();

@@ -292,7 +292,7 @@ namespace TordaNia
 		public static string GetTagIDDisplayString(ulong id)
 		{
 			string ret = string.Empty;
-			if (TordaNiaForm.Options.RFID.tagDisplayFormat == TagDisplayFormat.Hex)
+			if (PyxiSimForm.Options.RFID.tagDisplayFormat == TagDisplayFormat.Hex)
 				ret = Conversion.Hex(id);
 			else
 				ret = Conversion.Oct(id);
@@ -302,7 +302,7 @@ namespace TordaNia
 		public static ulong GetTagIDFromDisplayString(string ds)
 		{
 			ulong ret = 0;
-			if (TordaNiaForm.Options.RFID.tagDisplayFormat == TagDisplayFormat.Hex)
+			if (PyxiSimForm.Options.RFID.tagDisplayFormat == TagDisplayFormat.Hex)
 				ret = Convert.ToUInt64(ds, 16);
 			else
 				ret = Convert.ToUInt64(ds, 8);

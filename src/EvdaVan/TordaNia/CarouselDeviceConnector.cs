@@ -11,7 +11,7 @@ namespace TordaNia
 	/// </summary>
 	public class CabinetControllerDeviceConnector : IDeviceConnector
 	{
-		private readonly BraraZo.Dispensing.DeviceManagement.Utilities.PccpConnection Connection;
+		private readonly PccpConnection Connection;
 
 		private DeviceCommandMessage CurrentCommandMessage;
 
@@ -24,7 +24,7 @@ namespace TordaNia
 		/// Create a connector.
 		/// </summary>
 		/// <param name="connection">The PCCP connection to the device.</param>
-		public CabinetControllerDeviceConnector(BraraZo.Dispensing.DeviceManagement.Utilities.PccpConnection connection)
+		public CabinetControllerDeviceConnector(PccpConnection connection)
 		{
 			Connection = connection;
 			ConnectorProperties = new ConnectorProperties(0x00,0x00);
@@ -40,7 +40,7 @@ namespace TordaNia
 		/// </summary>
 		/// <param name="errorCode">The error code of the command completed message.</param>
 		/// <param name="replyParams">The reply parameters of the command completed message.</param>
-		public void SendCommandReply(ErrorCode errorCode, object[] replyParams)
+		public void SendCommandReply(ErrorCode errorCode, params object[] replyParams)
 		{
 			// We can't send command responses unless we have received a request.
 			if (CurrentCommandMessage == null)
@@ -55,7 +55,7 @@ namespace TordaNia
 		/// <param name="deviceID">The device ID of the exception parameter list.</param>
 		/// <param name="exceptionType">The type of exception.</param>
 		/// <param name="exceptionParams">The list of exception parameters.</param>
-		public void SendException(uint deviceID, ExceptionType exceptionType, object[] exceptionParams)
+		public void SendException(uint deviceID, ExceptionType exceptionType, params object[] exceptionParams)
 		{
 			Byte messageNumber = (byte)((exceptionType == ExceptionType.CommandCompleted)
 							   ? CurrentCommandMessage.MessageNumber : 0);

@@ -106,7 +106,7 @@ namespace TordaNia
             this.options.General.loadLastDeviceSet = this.checkBoxLoadLastDeviceSet.Checked;
             this.options.General.defaultConnectionType = this.radioButtonScateboard.Checked
                                                              ? ConnectionType.NamedPipe
-                                                             : ConnectionType.Pxi;
+                                                             : ConnectionType.Pccp;
             this.options.Cubie.insertOnDrop = this.checkBoxInsertOnDrop.Checked;
             this.options.Cubie.autoSetOpenToNotify = this.checkBoxAutoSetToNotify.Checked;
             this.options.Cubie.propertiesViewer = this.comboBoxCubiePropertiesViewer.SelectedItem.ToString();
