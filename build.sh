@@ -18,6 +18,7 @@ if ! cmp -s fontconfig/60-pyxisim-fonts.conf /etc/fonts/conf.d/60-pyxisim-fonts.
 fi
 
 dotnet build src/PyxiSim.csproj
+dotnet build stubs/Station/Station.csproj
 dotnet build tests/PyxiSim.Tests/PyxiSim.Tests.csproj
 
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"

@@ -84,9 +84,9 @@ namespace TordaNia
 		#endregion
 
         #region SerializationInfo
-        static readonly string CcStatusFilename = PyxiSimForm.UserFilePath + "\\CabinetControllerStatus.xml";
-        static readonly string PssStatusFilename = PyxiSimForm.UserFilePath + "\\PowerSubsystemStatus.xml";
-        static readonly string MibStatusFilename = PyxiSimForm.UserFilePath + "\\MainInterfaceBoardStatus.xml";
+        static readonly string CcStatusFilename = Path.Combine(PyxiSimForm.UserFilePath, "CabinetControllerStatus.xml");
+        static readonly string PssStatusFilename = Path.Combine(PyxiSimForm.UserFilePath, "PowerSubsystemStatus.xml");
+        static readonly string MibStatusFilename = Path.Combine(PyxiSimForm.UserFilePath, "MainInterfaceBoardStatus.xml");
 		#endregion
 
 		#region Singleton
@@ -239,7 +239,7 @@ namespace TordaNia
 		{
 			if (commandDataUnit.Header.DeviceID == _cabinetControllerAddress || commandDataUnit.Header.DeviceID == 0)
 			{
-				var commandMessage = new DeviceCommandMessage();
+				var commandMessage = CreateCommandMessage((string)new CommandMnemonic(commandDataUnit.MessageCode)) ?? new DeviceCommandMessage();
 				commandMessage.FromCdmpMessage(commandDataUnit);
 				ProcessCommandMessage(commandMessage);
 				

@@ -52,9 +52,10 @@ namespace TordaNia
             {
                 if (State != ConnectionState.Disconnected)
                     return;
-                PyxiSimForm.UpdateConnectionStatus("Connecting", StatusLevel.Warn);
+                PyxiSimForm.UpdateConnectionStatus("Not connected: trying to connect", StatusLevel.Warn);
                 PreConnectTransport();
-                connectTimer = new System.Threading.Timer(RetryConnect, null, Timeout.Infinite, Timeout.Infinite);
+                // The timer passes itself to RetryConnect, so that a retry of an earlier attempt is ignored.
+                connectTimer = new System.Threading.Timer(RetryConnect);
             }
             OnStateChange(ConnectionState.Connecting);
             if (!ConnectTransport())
@@ -150,11 +151,11 @@ namespace TordaNia
             }
         }
 
-        private void RetryConnect(object state)
+        private void RetryConnect(object timer)
         {
             lock (this)
             {
-                if (connectTimer == null)
+                if (timer != connectTimer)
                     return;
             }
             if (!ConnectTransport())

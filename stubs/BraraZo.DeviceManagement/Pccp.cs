@@ -13,6 +13,7 @@
 // peer answers each; when nothing arrives for interval x multiplier seconds the link is closed.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using BraraZo.Dispensing.DeviceManagement.Utilities;
@@ -309,9 +310,16 @@ namespace BraraZo.Dispensing.DeviceManagement.DeviceCommunication
                 {
                     lastReceived = DateTime.Now;
                     var units = CdmpDataUnit.ParseAll(payload);
-                    OnUnitsReceived(units);
                     var handler = CdmpMessagesReceived;
-                    if (handler != null) handler(this, new CdmpMessagesReceivedEventArgs(units));
+                    try
+                    {
+                        if (handler != null) handler(this, new CdmpMessagesReceivedEventArgs(units));
+                    }
+                    catch (Exception e)
+                    {
+                        // A message the receiver could not handle does not end the link.
+                        Trace.WriteLine("PCCP: message not handled: " + e);
+                    }
                 }
             }
             catch (Exception)
@@ -320,8 +328,6 @@ namespace BraraZo.Dispensing.DeviceManagement.DeviceCommunication
             }
             CloseLink(true);
         }
-
-        protected virtual void OnUnitsReceived(List<CdmpDataUnit> units) { }
 
         /// <summary>Closes the link from this end; Closed is raised only when the peer goes or the heartbeat times out.</summary>
         public void Close()

@@ -21,6 +21,8 @@ namespace PyxiSim.Tests
 
         static Ui()
         {
+            // Connections, timers and the test runner share the thread pool.
+            ThreadPool.SetMinThreads(16, 16);
             // The UI thread must not touch Ui's statics while this constructor waits for it.
             var ready = new ManualResetEvent(false);
             Control control = null;
