@@ -306,7 +306,7 @@ namespace TordaNia
 
             // success response
             Connector.SendCommandReply(ErrorCode.Success, new object[] {
-                installedDoors
+                (byte)installedDoors
             });
         }
 

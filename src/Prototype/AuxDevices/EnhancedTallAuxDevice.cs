@@ -124,7 +124,7 @@ namespace TordaNia {
             }
 
             Connector.SendCommandReply(errorCode, 
-                GetDoorStatusMask(), 
+                (byte)GetDoorStatusMask(), 
                 (byte)0);
         }
 
@@ -324,7 +324,7 @@ namespace TordaNia {
 
             DoorFlags configurationMask = GetDoorConfigurationMask();
                 
-            Connector.SendCommandReply(ErrorCode.Success, configurationMask);
+            Connector.SendCommandReply(ErrorCode.Success, (byte)configurationMask);
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace TordaNia {
             foreach (var coupledDoor in couplingStack) {
                 SetOpen(coupledDoor, false);
             }
-            Connector.SendException(this.DeviceID, ExceptionType.DoorClosed, GetDoorNumber(couplingStack[0]), GetDoorStatusMask());
+            Connector.SendException(this.DeviceID, ExceptionType.DoorClosed, GetDoorNumber(couplingStack[0]), (byte)GetDoorStatusMask());
         }
         private IList<Button> GetCouplingStack(Button button) {
             List<Button> couplingStack = new List<Button>();

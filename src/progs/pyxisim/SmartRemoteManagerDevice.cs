@@ -299,7 +299,7 @@ namespace TordaNia
             byte ORTMhi = (byte)(OutOfRangeTimeMin >> 8);
             byte ORTMlo = (byte)OutOfRangeTimeMin;
             byte AmbTemp = (byte)Decimal.ToSByte(this.numericUpDownCurrentTemperature.Value);
-            Connector.SendException(DeviceID, ExceptionType.TemperatureCheckStatus, (byte)type, AmbTemp, ORTMhi, ORTMlo, radioButtonCelsius.Checked ? (byte)1 : (byte)0);
+            Connector.SendException(DeviceID, ExceptionType.TemperatureReport, (byte)type, AmbTemp, ORTMhi, ORTMlo, radioButtonCelsius.Checked ? (byte)1 : (byte)0);
         }
 
         [Flags]
