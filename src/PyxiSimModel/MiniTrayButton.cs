@@ -44,7 +44,7 @@ namespace TordaNia {
             toolTip = new ToolTip();
             toolTip.InitialDelay = 0;
             toolTip.ReshowDelay = 0;
-            toolTip.AutoPopDelay = 0;
+            toolTip.AutoPopDelay = 32767;
             toolTip.ShowAlways = true;
         }
         public MiniTrayButton(int trayIndex) {
@@ -253,9 +253,10 @@ namespace TordaNia {
             ne = null;
 
             foreach (Control c in nud.Controls) {
-                if (c.GetType().Name == @"UpDownEdit") {
+                if (c is TextBox) {
                     toolTip.SetToolTip(c, tt);
                     nud.Click += ceh;
+                    c.Click += ceh;
                     c.Cursor = Cursors.Hand;
                     ne = c;
                 }
@@ -339,7 +340,7 @@ namespace TordaNia {
             string toolTipText = targetPocket != 0 ? "Target Pocket is " + targetPocket : "Error - tray must be closed";
 
             foreach (Control c in nudPocket.Controls) {
-                if (c.GetType().Name == "UpDownButtons") {
+                if (!(c is TextBox)) {
                     toolTip.SetToolTip(c, toolTipText);
                 }
             }

@@ -29,6 +29,10 @@ namespace Station
             { 0x00, "DeviceOpened" }, { 0x01, "DeviceClosed" }, { 0x02, "PastNotifyPosition" },
             { 0x03, "CubieLidOpened" }, { 0x04, "CubieLidClosed" }, { 0x05, "CubieInserted" },
             { 0x06, "CubieRemoved" }, { 0x09, "DeviceUnlocked" }, { 0x0A, "DeviceLocked" },
+            { 0x0F, "CarouselHome" }, { 0x10, "CarouselNotch" }, { 0x11, "CarouselDone" }, { 0x13, "MiniDrawerDone" },
+            { 0x14, "MiniDrawerAtTarget" }, { 0x15, "MiniDrawerTimeoutError" }, { 0x16, "MiniDrawerSpeedError" },
+            { 0x17, "MiniDrawerSolenoidError" }, { 0x18, "MiniDrawerTrayOpened" }, { 0x19, "MiniDrawerTrayPressed" },
+            { 0x1A, "MiniDrawerDiagnostics" }, { 0x23, "JITrBUDButtonPress" },
             { 0x1D, "DoorOpened" }, { 0x1E, "DoorClosed" }, { 0x21, "TemperatureReport" },
             { 0x29, "IncomingData" }, { 0x40, "CommandCompleted" }, { 0x100, "CabinetControllerInformation" },
             { 0x102, "StartOfDay" }, { 0x110, "DeviceAdded" }, { 0x111, "DeviceDisconnected" }

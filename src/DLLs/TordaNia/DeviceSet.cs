@@ -453,7 +453,8 @@ namespace TordaNia
 			int index;
 			if ((index=FindNode(device.Description)) == -1)
 			{
-				index = nc.Add(new TreeNode(device.Description));
+				nc.Add(new TreeNode(device.Description));
+				index = FindNode(device.Description);
 			}
 			TreeNode tn = new TreeNode(Convert.ToString(device.DeviceID));
 			tn.Tag = device;

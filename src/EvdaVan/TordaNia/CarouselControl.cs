@@ -105,7 +105,7 @@ namespace TordaNia
 				status0 |= CarouselStatus0.ExceptionsEnabled;
 			if ((this.controlByte & CarouselControlByte.ExceptionOnEveryNotch) != 0)
 				status0 |= CarouselStatus0.ExceptionOnEveryNotch;
-			if (this.open != OpenType.Close)
+			if (this.open != OpenType.None)
 				status0 |= CarouselStatus0.DrawerOpenSensor | CarouselStatus0.DrawerOpen;
 			status0 |= CarouselStatus0.DrawerLatchSensor;
 			status0 |= CarouselStatus0.NotchSensor;
@@ -196,6 +196,7 @@ namespace TordaNia
 
 		#region Event Delegates
 		public event CarouselEventHandler AtTarget;
+		public event CarouselEventHandler Notch;
 		#endregion
 
 		#region Event Handling
@@ -221,7 +222,7 @@ namespace TordaNia
 			if (pocket0 < 0 || pocket0 > this.pockets - 1)
 				return ErrorCode.IllegalValue;
 
-			if (this.open != OpenType.Close)
+			if (this.open != OpenType.None)
 				return ErrorCode.DrawerOpen;
 
 			this.drawerControl = (OpenType)control;
@@ -282,6 +283,9 @@ namespace TordaNia
 				this.currentNotch = 47;
 			else if (this.currentNotch > 47)
 				this.currentNotch = 0;
+
+			if (this.Notch != null)
+				this.Notch(this, new CarouselEventArgs(GetStatus(4), this.drawerControl));
 
 			if (this.currentNotch == this.gotoNotch)
 			{
@@ -425,7 +429,7 @@ namespace TordaNia
 			virtualGraphics.FillRectangle(bNormal, this.ClientRectangle);
 			virtualGraphics.TranslateTransform(center.X / 2, center.Y / 2);
 
-			if (this.open != OpenType.Close)
+			if (this.open != OpenType.None)
 				virtualGraphics.FillPie(Brushes.Tomato, Rectangle.Truncate(innerRect), 90 - this.sweep / 2, this.sweep);
 			pen = new Pen(this.open == OpenType.Pop ? Color.Green : Color.Red, 2);
 			virtualGraphics.DrawPie(pen, innerRect, 90 - this.sweep / 2, this.sweep);
