@@ -9,7 +9,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Dispensing.Data;
 using System.Runtime.Serialization;
 
 namespace TordaNia
@@ -351,7 +350,7 @@ namespace TordaNia
 
             if (this.Selection == -1) return (paste);
             IDataObject d = Clipboard.GetDataObject();
-            if (d.GetDataPresent(DataFormats.FileDrop))
+            if (d != null && d.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] sa = (string[])d.GetData(DataFormats.FileDrop);
                 if (Path.GetExtension(sa[0]) == ".vqb")
@@ -377,7 +376,7 @@ namespace TordaNia
 
             if (this.Selection == -1) return (scan);
             IDataObject d = Clipboard.GetDataObject();
-            if (d.GetDataPresent(DataFormats.FileDrop))
+            if (d != null && d.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] sa = (string[])d.GetData(DataFormats.FileDrop);
                 if (Path.GetExtension(sa[0]) == ".vqb")
@@ -389,8 +388,10 @@ namespace TordaNia
                         if (fmt.Deserialize())
                         {
                             scan = true;
+#if VIRTUAL_SCANNER // VirtualScanner comes with the supply database sync
                             if (!checkOnly)
                                 VirtualScanner.Keys = fmt.BarcodeLabelKeys;
+#endif
                         }
                     }
                 }

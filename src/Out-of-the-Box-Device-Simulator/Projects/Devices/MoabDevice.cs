@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 namespace TordaNia
 {
     [Serializable]
-    [Device(DeviceDomainFlags.MedStation | DeviceDomainFlags.Davinci, 0x0003, "Half Height Cubie Matrix", DeviceBusType.RalteriaBus)]
+    [Device(DeviceDomainFlags.MedStation | DeviceDomainFlags.Davinci, 0x0003, "Half Height Cubie Matrix", DeviceBusType.PyxiBus)]
     public class MoabDevice : LatchDevice, ITargetable, ISerializable, IDeserializationCallback, ICubieDevice
     {
 
