@@ -23,6 +23,8 @@ namespace TordaNia
         protected System.Threading.Timer connectTimer;
         [NonSerialized]
         private Dictionary<uint, IDeviceConnector> connectors = new Dictionary<uint, IDeviceConnector>();
+        [NonSerialized]
+        private bool active;
 
         [field: NonSerialized]
         public event ConnectionStateChangeEventHandler StateChange;
@@ -54,6 +56,7 @@ namespace TordaNia
                     return;
                 PyxiSimForm.UpdateConnectionStatus("Not connected: trying to connect", StatusLevel.Warn);
                 PreConnectTransport();
+                active = true;
                 // The timer passes itself to RetryConnect, so that a retry of an earlier attempt is ignored.
                 connectTimer = new System.Threading.Timer(RetryConnect);
             }
@@ -65,14 +68,20 @@ namespace TordaNia
         public void Disconnect()
         {
             System.Threading.Timer timer;
+            bool wasActive;
             lock (this)
             {
                 timer = connectTimer;
                 connectTimer = null;
+                wasActive = active;
+                active = false;
             }
             if (timer != null)
                 timer.Dispose();
             DisconnectTransport();
+            // Only a connection that was connecting or connected changes state.
+            if (!wasActive)
+                return;
             PyxiSimForm.UpdateConnectionStatus("Disconnected", StatusLevel.Idle);
             OnStateChange(ConnectionState.Disconnected);
         }

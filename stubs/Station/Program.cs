@@ -5,6 +5,7 @@
 //     <deviceId> <two-letter command> [hex bytes]      e.g.  0 GC 01    or    1 OD 05
 //
 // Device 0 is the cabinet controller. Commands are numbered by the station.
+// With --pipe [name] it plays the USB Scateboard driver instead (ScateboardPipe.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,7 +25,7 @@ namespace Station
 
     internal static class Program
     {
-        private static readonly Dictionary<ushort, string> EventNames = new Dictionary<ushort, string>
+        internal static readonly Dictionary<ushort, string> EventNames = new Dictionary<ushort, string>
         {
             { 0x00, "DeviceOpened" }, { 0x01, "DeviceClosed" }, { 0x02, "PastNotifyPosition" },
             { 0x03, "CubieLidOpened" }, { 0x04, "CubieLidClosed" }, { 0x05, "CubieInserted" },
@@ -39,6 +40,8 @@ namespace Station
 
         private static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "--pipe")
+                return ScateboardPipe.Run(args.Length > 1 ? args[1] : "PyxiSim");
             int port = args.Length > 0 ? int.Parse(args[0]) : 4321;
             var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
