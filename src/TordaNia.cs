@@ -312,6 +312,12 @@ public class DesktopToolbar : System.Windows.Forms.Form
     {
         public const ushort LowSpeedDeviceTypeMask = 0x80;
 
+        /// <summary>Device type codes of the devices that have no DeviceTypes entry.</summary>
+        public enum DCH : ushort
+        {
+            RFIDCabinet = 0x21
+        }
+
         #region ISerializable Members
 
         /// <summary>

@@ -182,7 +182,7 @@ namespace TordaNia
                 format.LineAlignment = StringAlignment.Center;
 
                 ImageAttributes attr = new ImageAttributes();
-                if (failureConditions.type != ScrubICCellFailureConditions.FailureType.None)
+                if (failureConditions.type != ScrubICCellFailureType.None)
                 {
                     attr.SetRemapTable(new ColorMap[] { grid.failedColorMap }, ColorAdjustType.Bitmap);
                 }

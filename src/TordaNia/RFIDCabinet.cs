@@ -12,7 +12,6 @@ using System.Text;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Microsoft.VisualBasic;
-using Microsoft.VisualBasic.CompilerServices;
 using Math = System.Math;
 using Wintellect.PowerCollections;
 
@@ -292,7 +291,7 @@ namespace TordaNia
 		public static string GetTagIDDisplayString(ulong id)
 		{
 			string ret = string.Empty;
-			if (PyxiSimForm.Options.RFID.tagDisplayFormat == TagDisplayFormat.Hex)
+			if (PyxiSimForm.Options.RFID.tagDisplayFormat == Options.TagDisplayFormat.Hexadecimal)
 				ret = Conversion.Hex(id);
 			else
 				ret = Conversion.Oct(id);
@@ -302,7 +301,7 @@ namespace TordaNia
 		public static ulong GetTagIDFromDisplayString(string ds)
 		{
 			ulong ret = 0;
-			if (PyxiSimForm.Options.RFID.tagDisplayFormat == TagDisplayFormat.Hex)
+			if (PyxiSimForm.Options.RFID.tagDisplayFormat == Options.TagDisplayFormat.Hexadecimal)
 				ret = Convert.ToUInt64(ds, 16);
 			else
 				ret = Convert.ToUInt64(ds, 8);

@@ -8,6 +8,7 @@ namespace TordaNia
     [Flags]
     public enum ReturnBinGarmentCause
     {
+        None = 0x0,
         ItemDepositedLeftSide = 0x1,
         ItemDepositedRightSide = 0x2,
         ItemStuck = 0x04,

@@ -197,7 +197,7 @@ namespace TordaNia
                 }
                 else
                 {
-                    OnReturnBinException(ReturnBinExceptionCause.BinDoorClosed, 0);
+                    OnReturnBinException(ReturnBinExceptionCause.BinDoorOpened, 0);
                 }
                 Invalidate();
             }

@@ -34,6 +34,8 @@ namespace Station
             { 0x14, "MiniDrawerAtTarget" }, { 0x15, "MiniDrawerTimeoutError" }, { 0x16, "MiniDrawerSpeedError" },
             { 0x17, "MiniDrawerSolenoidError" }, { 0x18, "MiniDrawerTrayOpened" }, { 0x19, "MiniDrawerTrayPressed" },
             { 0x1A, "MiniDrawerDiagnostics" }, { 0x23, "JITrBUDButtonPress" },
+            { 0x2D, "ReturnBinException" }, { 0x2E, "CabinetDoorOpened" }, { 0x2F, "CabinetDoorClosed" },
+            { 0x3C, "TagScanStartStop" }, { 0x3E, "TagAdded" }, { 0x3F, "TagRemoved" },
             { 0x1D, "DoorOpened" }, { 0x1E, "DoorClosed" }, { 0x21, "TemperatureReport" },
             { 0x29, "IncomingData" }, { 0x40, "CommandCompleted" }, { 0x100, "CabinetControllerInformation" },
             { 0x102, "StartOfDay" }, { 0x110, "DeviceAdded" }, { 0x111, "DeviceDisconnected" }

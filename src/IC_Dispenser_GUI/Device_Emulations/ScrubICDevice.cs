@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace TordaNia
 {
-    [DeviceAttribute(DeviceDomainFlags.Scrub, (ushort)30, "Scrub IC", DeviceBusType.RalteriaBus)]
+    [DeviceAttribute(DeviceDomainFlags.Scrub, (ushort)30, "Scrub IC", DeviceBusType.PyxiBus)]
     [Serializable]
     public class ScrubICDevice : DeviceControl, System.Runtime.Serialization.ISerializable, System.Runtime.Serialization.IDeserializationCallback
     {
@@ -500,8 +500,8 @@ namespace TordaNia
             byte position0 = commandMessage[2];
             if (position0 != 0xFF && position0 >= NumPockets)
                 errorCode = ErrorCode.IllegalValue;
-
-            grid.LockPocketDoor(position0);
+            else
+                grid.LockPocketDoor(position0);
             CheckBeeper();
             Connector.SendCommandReply(errorCode, null);
         }
