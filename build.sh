@@ -1,10 +1,11 @@
 #!/usr/bin/env bash
-# Installs what PyxiSim needs (Mono with Windows Forms, Xvfb), builds the simulator, the
-# stand-ins under stubs/ and the tests, and runs the tests under a virtual display.
+# Installs what PyxiSim needs (Mono with Windows Forms, Xvfb, PostgreSQL with ODBC), builds the
+# simulator, the stand-ins under stubs/ and the tests, sets up the stand-in application databases
+# and runs the tests under a virtual display.
 set -euo pipefail
 cd "$(dirname "$0")"
 
-packages="mono-complete xvfb xauth libgdiplus fonts-liberation"
+packages="mono-complete xvfb xauth libgdiplus fonts-liberation postgresql unixodbc odbc-postgresql"
 missing=""
 for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
 if [ -n "$missing" ]; then
@@ -20,6 +21,9 @@ fi
 dotnet build src/PyxiSim.csproj
 dotnet build stubs/Station/Station.csproj
 dotnet build tests/PyxiSim.Tests/PyxiSim.Tests.csproj
+
+stubs/Database/setup.sh
+export ODBCINI="$PWD/stubs/Database/odbc.ini"
 
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 # The tests write options and device sets into a home folder of their own.

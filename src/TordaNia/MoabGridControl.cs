@@ -388,10 +388,8 @@ namespace TordaNia
                         if (fmt.Deserialize())
                         {
                             scan = true;
-#if VIRTUAL_SCANNER // VirtualScanner comes with the supply database sync
                             if (!checkOnly)
                                 VirtualScanner.Keys = fmt.BarcodeLabelKeys;
-#endif
                         }
                     }
                 }

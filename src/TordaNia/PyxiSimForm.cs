@@ -30,6 +30,7 @@ namespace TordaNia
         internal DesktopToolbar desktopToolbar;
 
         private DeviceSet deviceSet;
+        private VirtualScanner virtualScanner;
         private MenuStrip menuStrip;
         private ToolStripMenuItem menuItemFile;
         private ToolStripMenuItem menuItemNewDeviceSet;
@@ -365,6 +366,22 @@ namespace TordaNia
         }
 
         #endregion
+
+        /// <summary>
+        /// The scanner hook (where it exists) tells this window when to type the scanned keys.
+        /// </summary>
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            virtualScanner = new VirtualScanner(Handle.ToInt32());
+        }
+
+        protected override void WndProc(ref Message m)
+        {
+            if (virtualScanner != null && virtualScanner.Message != 0 && m.Msg == virtualScanner.Message)
+                VirtualScanner.SendKeys();
+            base.WndProc(ref m);
+        }
 
         protected override void OnShown(EventArgs e)
         {

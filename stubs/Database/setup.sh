@@ -2,7 +2,8 @@
 # Stand-in application databases for the ODBC syncs (the station databases cannot be had here):
 # starts the local PostgreSQL server on loopback, (re)creates the databases "vistant" (Control
 # Point) and "pstar" (Supply) from controlpoint.sql and supply.sql, and writes the DSNs "Vistant"
-# and "pstar" into ~/.odbc.ini. Run as root; needs postgresql, unixodbc and odbc-postgresql.
+# and "pstar" into odbc.ini beside this script: start the simulator with ODBCINI pointing at it.
+# Run as root; needs postgresql, unixodbc and odbc-postgresql.
 set -euo pipefail
 cd "$(dirname "$0")"
 
@@ -33,5 +34,5 @@ Username = pyxisim
 Password = pyxisim
 
 INI
-done > "$HOME/.odbc.ini"
-echo "stand-in databases ready; DSNs Vistant and pstar written to $HOME/.odbc.ini"
+done > odbc.ini
+echo "stand-in databases ready; DSNs Vistant and pstar are in $(pwd)/odbc.ini"

@@ -287,7 +287,7 @@ namespace TordaNia {
                 }
                 UpdateStatusBar();
             }
-            if (odbcConnection.State == ConnectionState.Open) {
+            if (odbcConnection.State == System.Data.ConnectionState.Open) {
                 Refresh();
             }
             if (refreshTimer == null) {
@@ -309,7 +309,7 @@ namespace TordaNia {
         public void Refresh() {
             pttContainerDictionary = null;
             JITrBUDDictionary = null;
-            if (odbcConnection.State == ConnectionState.Open) {
+            if (odbcConnection.State == System.Data.ConnectionState.Open) {
                 DeviceSet.Current.UpdateDeviceDesignations(RefreshDevices());
             }
             Application.DoEvents();
@@ -378,7 +378,7 @@ namespace TordaNia {
         }
 
         public void OnStateChange(Object sender, StateChangeEventArgs e) {
-            if (e.CurrentState == ConnectionState.Closed && e.OriginalState == ConnectionState.Open) {
+            if (e.CurrentState == System.Data.ConnectionState.Closed && e.OriginalState == System.Data.ConnectionState.Open) {
                 Shutdown();
                 Initialize();
             }
@@ -391,7 +391,7 @@ namespace TordaNia {
             }
 
             // For MSJIT
-            if (odbcConnection.State == ConnectionState.Open &&
+            if (odbcConnection.State == System.Data.ConnectionState.Open &&
                 JITrBUDDictionary != null) {
                 JITrBUDCues = new Dictionary<UInt32, string>();
                 UpdateJITrBUDInventoryCues();
@@ -440,7 +440,7 @@ namespace TordaNia {
 
         private void UpdateJITrBUDInventoryCues() {
             using (OdbcConnection conn = new OdbcConnection(connectionString)) {
-                if (odbcConnection.State == ConnectionState.Open) {
+                if (odbcConnection.State == System.Data.ConnectionState.Open) {
                     try {
                         conn.Open();
                         foreach (KeyValuePair<int, JITrBUDInfo> kpair in JITrBUDDictionary) {
@@ -512,7 +512,7 @@ namespace TordaNia {
             Hashtable cues = new Hashtable(32);
 
             using (OdbcConnection conn = new OdbcConnection(connectionString)) {
-                if (odbcConnection.State == ConnectionState.Open) {
+                if (odbcConnection.State == System.Data.ConnectionState.Open) {
                     try {
                         // Open the connection in a blocking fashion
                         conn.Open();
@@ -584,7 +584,7 @@ namespace TordaNia {
         /// </summary>
         public Hashtable RefreshDevices() {
             Hashtable hashtable = new Hashtable();
-            if (odbcConnection.State == ConnectionState.Open) {
+            if (odbcConnection.State == System.Data.ConnectionState.Open) {
                 /// NOTE: for now, let's stick to the current hierarchy of things:
                 /// we're trying to abstract bun's, smart bun's, rm's, matrix, cubies, and carousels to "dispensing device's"
                 /// and sub-manager's and mini-drawers are controls on a dispensing device... so there's the equivalent of "2 levels" of device
@@ -640,9 +640,9 @@ namespace TordaNia {
                             if (dc != null) {
                                 // Check if the device is a mini drawer, cubie or JITrBUD base unit
                                 // if so, subid is not allowed to be added to the name.
-                                specialDevice = (dc.DeviceType == DeviceTypes.DEVICE_TYPE_MINI_DRAWER
-                                                 || dc.DeviceType == DeviceTypes.DEVICE_TYPE_CUBIE_FULL_HEIGHT
-                                                 || dc.DeviceType == DeviceTypes.DEVICE_TYPE_JITTERBUG);
+                                specialDevice = ((DeviceTypes)dc.DeviceType == DeviceTypes.DEVICE_TYPE_MINI_DRAWER
+                                                 || (DeviceTypes)dc.DeviceType == DeviceTypes.DEVICE_TYPE_CUBIE_FULL_HEIGHT
+                                                 || (DeviceTypes)dc.DeviceType == DeviceTypes.DEVICE_TYPE_JITTERBUG);
                             }
                             if (subId != 0 && !specialDevice) {
                                 displayName = String.Format("Device {0} - {1}", id, subId);
@@ -806,7 +806,7 @@ namespace TordaNia {
         }
 
         public DeviceControl CreateDevice(DeviceTypes dt, uint deviceID) {
-            DeviceControl dev = DeviceFactory.CreateDevice(dt, deviceID);
+            DeviceControl dev = DeviceFactory.CreateDevice(dt, ((ushort)dt & Device.LowSpeedDeviceTypeMask) != 0 ? DeviceBusType.LowSpeedBus : DeviceBusType.None, deviceID);
             if (dev != null) {
                 switch (dt) {
                     case DeviceTypes.DEVICE_TYPE_CUBIE_FULL_HEIGHT:
@@ -834,7 +834,7 @@ namespace TordaNia {
 
 
         public void CreateDevices(DeviceSet deviceSet, ProgressDialog pd) {
-            if (odbcConnection.State == ConnectionState.Open) {
+            if (odbcConnection.State == System.Data.ConnectionState.Open) {
                 // NOTE: for now, let's stick to the current hierarchy of things:
                 // we're trying to abstract bun's, smart bun's, rm's, matrix, cubies, and carousels to "dispensing device's"
                 // and sub-manager's and mini-drawers are controls on a dispensing device... so there's the equivalent of "2 levels" of device
