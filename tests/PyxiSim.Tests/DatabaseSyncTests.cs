@@ -15,17 +15,6 @@ namespace PyxiSim.Tests
     [Collection("UI")]
     public class DatabaseSyncTests
     {
-        private static T Field<T>(object o, string name)
-        {
-            for (var type = o.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (field != null)
-                    return (T)field.GetValue(o);
-            }
-            throw new MissingFieldException(name);
-        }
-
         /// <summary>File > New Device Set with the sync chosen and "create devices from application database" ticked.</summary>
         private static DeviceSet NewSetFromDatabase(string sync)
         {
@@ -59,7 +48,7 @@ namespace PyxiSim.Tests
             Ui.Run(() =>
             {
                 set.DatabaseSync.Refresh();
-                var grid = Field<MoabGridControl>(set.GetDevice(101), "moabGridControl");
+                var grid = Ui.Field<MoabGridControl>(set.GetDevice(101), "moabGridControl");
                 Assert.Equal(0x81, grid.GetCubieStatus(1));
                 Assert.Equal(0x82, grid.GetCubieStatus(5));
                 Assert.Equal(0, grid.GetCubieStatus(2));
@@ -99,12 +88,12 @@ namespace PyxiSim.Tests
                 Assert.Equal((FlexbarSet.FlexbarConfigFlags)3, door.FlexbarConfig);
                 Assert.Equal("Front Door", door.Designation);
                 Assert.Equal("Door 2 - Supply Drawer", set.GetDevice(12, false).Designation);
-                Assert.Equal("Bin: A1\nQuantity: 20\nItem: Gauze 4x4", Field<FlexbarSet>(door, "flexbarSet1").Cues[0][0]);
+                Assert.Equal("Bin: A1\nQuantity: 20\nItem: Gauze 4x4", Ui.Field<FlexbarSet>(door, "flexbarSet1").Cues[0][0]);
 
                 var jit = set.Devices.Values.OfType<JITrBUDBaseUnitDevice>().Single();
                 Assert.True(jit.HasTransmitter(21) && jit.HasTransmitter(22));
                 Assert.True(RFIDCabinetDevice.TagExists(1048577) && RFIDCabinetDevice.TagExists(1048578));
-                Assert.Equal(2, Field<Wintellect.PowerCollections.OrderedSet<ulong>>(set.GetDevice(31), "currentTagIDs").Count);
+                Assert.Equal(2, Ui.Field<Wintellect.PowerCollections.OrderedSet<ulong>>(set.GetDevice(31), "currentTagIDs").Count);
 
                 Execute("pstar", "UPDATE btn_board SET btnBoardLocDescrip = 'Main Door' WHERE microId = 11");
                 try
@@ -132,9 +121,9 @@ namespace PyxiSim.Tests
                         ((CPDatabaseSyncOptionsForm)f).ConnectionString = dsn;
                         ((CPDatabaseSyncOptionsForm)f).OKButton.PerformClick();
                     });
-                    Field<Button>(set.settings, "buttonDBSSettings").PerformClick();
+                    Ui.Field<Button>(set.settings, "buttonDBSSettings").PerformClick();
                 };
-                var status = Field<ToolStripStatusLabel>(Ui.Form, "statusLabelApplicationSync");
+                var status = Ui.Field<ToolStripStatusLabel>(Ui.Form, "statusLabelApplicationSync");
                 setDataSource("DSN=Nowhere");
                 Assert.Contains("Closed", status.Text);
                 setDataSource("DSN=Vistant");

@@ -94,8 +94,7 @@ namespace PyxiSim.Tests
             var md = NewDevice<MiniDrawerDevice>("Mini Drawer", 12, c);
             Ui.Run(() =>
             {
-                var failures = (DeviceFailureConditions)typeof(DeviceControl).GetField("failureConditions",
-                    BindingFlags.NonPublic | BindingFlags.Instance).GetValue(md);
+                var failures = Ui.Field<DeviceFailureConditions>(md, "failureConditions");
                 failures.FailureType = DeviceFailureType.Open;
                 c.Command("GP", 1, 1);
                 c.Command("GP", 1, 5);

@@ -14,17 +14,6 @@ namespace PyxiSim.Tests
     [Collection("UI")]
     public class LockDeviceTests
     {
-        private static T Field<T>(object device, string name)
-        {
-            for (var type = device.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-                if (field != null)
-                    return (T)field.GetValue(device);
-            }
-            throw new MissingFieldException(name);
-        }
-
         private static TestConnector Connect(DeviceControl device)
         {
             var connector = new TestConnector();
@@ -42,7 +31,7 @@ namespace PyxiSim.Tests
             {
                 connector.Command("DU");
                 Assert.Equal(new byte[] { 0x80 }, (byte[])connector.Replies.Last().Item2[0]);
-                var button = Field<Button>(device, "buttonOpenClosed");
+                var button = Ui.Field<Button>(device, "buttonOpenClosed");
                 button.PerformClick();
                 Assert.Equal(ExceptionType.DeviceOpened, connector.Exceptions.Last().Item1);
                 connector.Command("ST");
@@ -54,7 +43,7 @@ namespace PyxiSim.Tests
                 Assert.Equal(ErrorCode.Success, connector.Replies.Last().Item1);
                 Assert.False(button.Enabled);
 
-                Field<DeviceFailureConditions>(device, "failureConditions").FailureType = DeviceFailureType.Close;
+                Ui.Field<DeviceFailureConditions>(device, "failureConditions").FailureType = DeviceFailureType.Close;
                 connector.Command("DL");
                 Assert.Equal(ErrorCode.Timeout, connector.Replies.Last().Item1);
             });
@@ -71,16 +60,16 @@ namespace PyxiSim.Tests
                 connector.Command("ST");
                 Assert.Equal(new byte[] { 0x80 | 0x04 | 0x20, 0x02 }, (byte[])connector.Replies.Last().Item2[0]);
 
-                Field<Button>(device, "buttonKey").PerformClick();
+                Ui.Field<Button>(device, "buttonKey").PerformClick();
                 Assert.Equal(ExceptionType.DeviceUnlocked, connector.Exceptions.Last().Item1);
                 connector.Command("DL");
                 Assert.Equal(ErrorCode.Timeout, connector.Replies.Last().Item1);
-                Field<Button>(device, "buttonKey").PerformClick();
+                Ui.Field<Button>(device, "buttonKey").PerformClick();
                 Assert.Equal(ExceptionType.DeviceLocked, connector.Exceptions.Last().Item1);
 
                 connector.Command("DU");
                 Assert.Equal(ErrorCode.Success, connector.Replies.Last().Item1);
-                Field<Button>(device, "buttonOpenClosed").PerformClick();
+                Ui.Field<Button>(device, "buttonOpenClosed").PerformClick();
                 Assert.Equal(ExceptionType.DeviceOpened, connector.Exceptions.Last().Item1);
                 connector.Command("ST");
                 Assert.Equal(0x40, ((byte[])connector.Replies.Last().Item2[0])[0] & 0x40);
@@ -111,7 +100,7 @@ namespace PyxiSim.Tests
                 Assert.Equal(ErrorCode.IllegalValue, connector.Replies.Last().Item1);
 
                 connector.Exceptions.Clear();
-                Field<NumericUpDown>(device, "numericUpDownCurrentTemperature").Value = 50;
+                Ui.Field<NumericUpDown>(device, "numericUpDownCurrentTemperature").Value = 50;
                 var report = connector.Exceptions.Single();
                 Assert.Equal(ExceptionType.TemperatureReport, report.Item1);
                 Assert.Equal(new object[] { (byte)0x01, (byte)50, (byte)0, (byte)0, (byte)0 }, report.Item2);
@@ -148,7 +137,7 @@ namespace PyxiSim.Tests
                 connector.Command("OD", 0x04);
                 Assert.Equal((byte)0x04, connector.Replies.Last().Item2[0]);
 
-                var door1 = Field<Button>(device, "buttonDoor1OpenClosed");
+                var door1 = Ui.Field<Button>(device, "buttonDoor1OpenClosed");
                 typeof(EnhancedTallAuxDevice).GetField("buttonForceOpen", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(device, door1);
                 typeof(EnhancedTallAuxDevice).GetMethod("ForceOpen", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(device, null);
                 Assert.Equal(ExceptionType.DoorOpened, connector.Exceptions.Single().Item1);

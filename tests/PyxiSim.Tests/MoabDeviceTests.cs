@@ -72,7 +72,7 @@ namespace PyxiSim.Tests
                 Assert.False(m.Item3.IsOpen);
 
                 // A failed pop completes with the error; a failed close pops the drawer again.
-                var failures = (DeviceFailureConditions)typeof(DeviceControl).GetField("failureConditions", Private).GetValue(m.Item1);
+                var failures = Ui.Field<DeviceFailureConditions>(m.Item1, "failureConditions");
                 failures.FailureType = DeviceFailureType.Open;
                 connector.Command("PD");
                 Assert.Equal(new object[] { (ushort)ErrorCode.Timeout }, connector.Exceptions.Last().Item2);

@@ -137,8 +137,7 @@ namespace PyxiSim.Tests
             Assert.Equal(7ul, (ulong)closed.Header.DeviceID);
             Assert.Equal(new byte[] { 1 }, closed.Arguments);
 
-            Ui.Run(() => ((DeviceFailureConditions)typeof(DeviceControl).GetField("failureConditions",
-                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(door)).FailureType = DeviceFailureType.NotCommunicating);
+            Ui.Run(() => (Ui.Field<DeviceFailureConditions>(door, "failureConditions")).FailureType = DeviceFailureType.NotCommunicating);
             station.Command(7, "ST");
             CdmpDataUnit none;
             Assert.False(station.Received.TryTake(out none, 500));

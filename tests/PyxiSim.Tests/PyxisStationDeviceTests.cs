@@ -56,8 +56,7 @@ namespace PyxiSim.Tests
             var connector = d.Item2;
             Ui.Run(() =>
             {
-                var failures = (DeviceFailureConditions)typeof(DeviceControl).GetField("failureConditions",
-                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(device);
+                var failures = Ui.Field<DeviceFailureConditions>(device, "failureConditions");
                 failures.FailureType = DeviceFailureType.Open;
                 connector.Command("OD", 0x01);
                 Assert.Equal(ErrorCode.Timeout, connector.Replies[0].Item1);

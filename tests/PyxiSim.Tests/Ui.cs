@@ -100,6 +100,20 @@ namespace PyxiSim.Tests
         }
 
         /// <summary>
+        /// A private field of o or of one of its base classes.
+        /// </summary>
+        public static T Field<T>(object o, string name)
+        {
+            for (var type = o.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                if (field != null)
+                    return (T)field.GetValue(o);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        /// <summary>
         /// Processes pending window messages for a while (on the UI thread).
         /// </summary>
         public static void Pump(int milliseconds)
