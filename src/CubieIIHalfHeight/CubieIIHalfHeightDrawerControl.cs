@@ -148,7 +148,7 @@
          contextMenu = newContextMenu2;
 
 
-         moabGridControl.Configure(NumRows, NumPocketsPerRow, PocketType.CubieII, new[] { new byte[] { 1, 2, 3 } }, new byte[] { 1 }, trackBarOpen, (byte)(DeviceTypeAsEnum == DeviceTypes.CubieIIQuarterHeight8Drawer ? 62 : 96));
+         moabGridControl.Configure(NumRows, NumPocketsPerRow, PocketType.DaVinci, new[] { new byte[] { 1, 2, 3 } }, new byte[] { 1 }, trackBarOpen, (byte)(DeviceTypeAsEnum == DeviceTypes.CubieIIQuarterHeight8Drawer ? 62 : 96));
 
          moabGridControl.Closed += OnClosed;
          moabGridControl.CubieInserted += OnCubieInserted;
@@ -254,7 +254,7 @@
                Array.Copy(originalIDs, _rowDeviceIDs, Math.Min(originalIDs.Length, _rowDeviceIDs.Length));
 
             if (moabGridControl != null)
-               moabGridControl.Configure(NumRows, NumPocketsPerRow, PocketType.CubieII,  new[] { new byte[] { 1, 2, 3 } }, new byte[] { 1 }, trackBarOpen, (byte)(DeviceTypeAsEnum == DeviceTypes.CubieIIQuarterHeight8Drawer ? 62 : 96));
+               moabGridControl.Configure(NumRows, NumPocketsPerRow, PocketType.DaVinci,  new[] { new byte[] { 1, 2, 3 } }, new byte[] { 1 }, trackBarOpen, (byte)(DeviceTypeAsEnum == DeviceTypes.CubieIIQuarterHeight8Drawer ? 62 : 96));
          }
       }
 
@@ -1045,7 +1045,7 @@
                                                                           0, 277, 324, 1167,
                                                                           0, 1290);
 
-        Connector.SendException(ParentDeviceID, ExceptionType.LatchIsClosed, dutchMessage.GetBytes());
+        Connector.SendException(ParentDeviceID, ExceptionType.LatchClosedAfterLidOpened, dutchMessage.GetBytes());
 
         OnStatusChange();
       }

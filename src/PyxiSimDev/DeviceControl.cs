@@ -243,7 +243,7 @@ namespace TordaNia
 
                 foreach ( var e in dispatchEntries )
                 {
-                    if ( e.command == asciiCommand )
+                    if ( e.command == asciiCommand && GetType().GetMethod( e.handlerMethod ) != null )
                     {
                         entryFound = true;
 

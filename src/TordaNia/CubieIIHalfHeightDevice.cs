@@ -11,7 +11,6 @@ using BraraZo.Dispensing.DeviceManagement.DeviceCommunication;
 using BraraZo.Dispensing.DeviceManagement.DeviceMessages.Shared;
 using BraraZo.Dispensing.DeviceManagement.DeviceMessages;
 using BraraZo.Dispensing.DeviceManagement.DeviceMessages.CubieII;
-using BraraZo.Dispensing.DeviceManagement.DeviceFileSystem;
 
 namespace TordaNia
 {

@@ -45,6 +45,8 @@ namespace TordaNia
         TagAdded = 0x3E,
         TagRemoved = 0x3F,
         CommandCompleted = 0x40,
+        LatchClosedAfterLidOpened = 0x41,
+        LidLockingPinRetracted = 0x42,
         CabinetControllerInformation = 0x100,
         CabinetControllerReadyForGetConfigurationCommand = 0x101,
         StartOfDay = 0x102

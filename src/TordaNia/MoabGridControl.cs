@@ -792,7 +792,7 @@ namespace TordaNia
             int position0 = position1 - 1;
             if (position1 == 0 || cells[position0].IsConnectorPosition == false || (cells[cells[position0].LeftMostPosition].CellState & CellState.LatchedAndComm) == 0)
             {
-                fileInfo = null;
+                fileInfo = new PocketFileInformation { FileNumber = fileNumber };
                 return ErrorCode.CubieCommError;
             }
             return PocketFileSystemManager.GetFileInformation(cells[position0].Cubie, fileNumber, out fileInfo);

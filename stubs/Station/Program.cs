@@ -35,6 +35,8 @@ namespace Station
             { 0x1A, "MiniDrawerDiagnostics" }, { 0x23, "JITrBUDButtonPress" },
             { 0x1D, "DoorOpened" }, { 0x1E, "DoorClosed" }, { 0x21, "TemperatureReport" },
             { 0x29, "IncomingData" }, { 0x40, "CommandCompleted" }, { 0x100, "CabinetControllerInformation" },
+            { 0x2A, "CubieIIModuleControllerReadyAfterReset" }, { 0x41, "LatchClosedAfterLidOpened" },
+            { 0x42, "LidLockingPinRetracted" }, { 0x4F, "ReadFileDataUpload" },
             { 0x102, "StartOfDay" }, { 0x110, "DeviceAdded" }, { 0x111, "DeviceDisconnected" }
         };
 

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using BraraZo.Dispensing.DeviceManagement.DeviceAccess;
 using BraraZo.Dispensing.DeviceManagement.DeviceCommunication;
 using BraraZo.Dispensing.DeviceManagement.DeviceMessages;
 using BraraZo.Dispensing.DeviceManagement.DeviceMessages.CubieII;
@@ -15,7 +14,6 @@ using BraraZo.Dispensing.DeviceManagement.DeviceMessages.CubieMobileDock;
 using BraraZo.Dispensing.DeviceManagement.DeviceMessages.Shared;
 using BraraZo.Dispensing.DeviceManagement.DeviceModel;
 using PyxiSimLib;
-using PyxiSimLib.Properties;
 
 namespace TordaNia
 {
@@ -23,6 +21,7 @@ namespace TordaNia
     /// UI representaion of a single row Mobile Dock device
     /// </summary>
     [Serializable]
+    [Device(DeviceDomainFlags.CubieMobileDock, 278, "Cubie Mobile Dock", DeviceBusType.PyxiBus)]
     public class CubieMobileDockDevice : DeviceControl, IDeserializationCallback
     {
         #region Fields
@@ -754,7 +753,7 @@ namespace TordaNia
             int pos1 = pocket + (row - 1) * NumPocketsPerRow;
 
             byte[] value = new byte[valueLength];
-            Array.Copy(commandMessage, 11, value, 0, valueLength);
+            Array.Copy(commandMessage, 10, value, 0, valueLength);
 
             if (ec == ErrorCode.Success)
             {
@@ -772,7 +771,7 @@ namespace TordaNia
         {
             ErrorCode ec = ErrorCode.Success;
 
-            if (commandMessage.Length < 6)
+            if (commandMessage.Length < 5)
             {
                 ec = ErrorCode.IllegalNumberArgs;
                 Connector.SendCommandReply(ec);
@@ -806,7 +805,7 @@ namespace TordaNia
         {
             ErrorCode ec = ErrorCode.Success;
 
-            if (commandMessage.Length < 5)
+            if (commandMessage.Length < 4)
             {
                 ec = ErrorCode.IllegalNumberArgs;
                 Connector.SendCommandReply(ec);
@@ -852,7 +851,7 @@ namespace TordaNia
         {
             ErrorCode ec = ErrorCode.Success;
 
-            if (commandMessage.Length < 6)
+            if (commandMessage.Length < 5)
             {
                 ec = ErrorCode.IllegalNumberArgs;
                 Connector.SendCommandReply(ec);
@@ -1051,6 +1050,16 @@ namespace TordaNia
                 return;
             }
             Connector.SendCommandReply(ErrorCode.InvalidCommand);
+        }
+
+        /// <summary>
+        /// DCH command for starting the Cubie II bootloader
+        /// </summary>
+        /// <param name="commandMessage">incoming command with parameters</param>
+        public void DCHStartCubieIIBootloader(byte[] commandMessage)
+        {
+            _cubieIIBootloader = new CubieIIBootloader(Connector, this);
+            _cubieIIBootloader.StartCubieIIBootloader(commandMessage);
         }
 
         /// <summary>
@@ -1536,7 +1545,7 @@ namespace TordaNia
         {
             ErrorCode ec = ErrorCode.Success;
 
-            if (commandMessage.Length != 9)
+            if (commandMessage.Length != 8)
             {
                 ec = ErrorCode.IllegalNumberArgs;
                 Connector.SendCommandReply(ec);
@@ -1649,7 +1658,7 @@ namespace TordaNia
             if (ec == ErrorCode.Success)
             {
                 byte[] writeValue = new byte[valueLength];
-                Array.Copy(commandMessage, 8, writeValue, 0, writeValue.Length);
+                Array.Copy(commandMessage, 7, writeValue, 0, writeValue.Length);
                 moabGridControl.WriteCubie(pos1, offset, writeValue);
             }
 
@@ -1777,7 +1786,8 @@ namespace TordaNia
                 stringBuilder.Append(serialNumber);
                 labelSerialNumber.Text = serialNumber;
 
-                gs1BarCode = barcodeWriter.Write(stringBuilder.ToString());
+                // A 32-bit copy: Mono's PictureBox does not draw the 24-bit bitmap ZXing renders
+                gs1BarCode = new System.Drawing.Bitmap(barcodeWriter.Write(stringBuilder.ToString()));
                 pictureBoxBarcode.Image = gs1BarCode;
                 groupBoxBarcode.Visible = true;
             }

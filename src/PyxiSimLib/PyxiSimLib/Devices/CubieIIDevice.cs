@@ -63,11 +63,11 @@ namespace TordaNia
             _rowDeviceIDs = new UInt40[NumRows];
             CommonInit();
 
-            _drawerDeviceID = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID);
+            _drawerDeviceID = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID, UInt40.MaxValue, true);
 
             for (int i = 0; i < NumRows; ++i)
             {
-                _rowDeviceIDs[i] = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID);
+                _rowDeviceIDs[i] = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID, UInt40.MaxValue, true);
             }
         }
 
