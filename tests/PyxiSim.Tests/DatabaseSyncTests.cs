@@ -130,5 +130,33 @@ namespace PyxiSim.Tests
                 Assert.Contains("Open", status.Text);
             });
         }
+
+        [Fact]
+        public void MedStationESWithoutItsServerShowsTheDatabaseClosed()
+        {
+            Ui.Run(() =>
+            {
+                var options = (DavinciSyncOptionsForm)Options.GetDatabaseSyncInstance("MedStation ES").OptionsForm;
+                options.ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=DSClientOLTP;User ID=pyxisim;Password=x;Connect Timeout=2";
+                options.Show();
+                options.OKButton.PerformClick();
+                options.Close();
+            });
+            Ui.Run(() =>
+            {
+                // The options show when the sync is chosen in the dialog, and again when the set takes it.
+                Action<Form> accept = o => ((DavinciSyncOptionsForm)o).OKButton.PerformClick();
+                Ui.WhenShown("DeviceSetFactory", f =>
+                {
+                    Ui.WhenShown("DavinciSyncOptionsForm", o => { accept(o); Ui.WhenShown("DavinciSyncOptionsForm", accept); });
+                    var syncs = WorkspaceTests.Find<ComboBox>(f, c => c.Items.Cast<object>().Any(i => i.ToString() == "MedStation ES"));
+                    syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == "MedStation ES");
+                    WorkspaceTests.Click(f, "Create");
+                });
+                Ui.Form.NewDeviceSet();
+                Assert.Contains("Closed", Ui.Field<ToolStripStatusLabel>(Ui.Form, "statusLabelApplicationSync").Text);
+                Assert.Empty(Ui.Form.DeviceSet.Devices);
+            });
+        }
     }
 }

@@ -243,7 +243,7 @@ namespace TordaNia {
                 UpdateStatusBar();
             }
 
-            if( sqlConnection.State == ConnectionState.Open )
+            if( sqlConnection.State == System.Data.ConnectionState.Open )
                 Refresh();
 
             if( refreshTimer == null )
@@ -269,7 +269,7 @@ namespace TordaNia {
             }
             foreach (SystemBusDeviceInfo box in boxes)
             {
-                Cubie cubie = new Cubie(PocketType.Cubie, box.FormFactor.Width, (Byte) 1, box.DeviceID);
+                Cubie cubie = new Cubie(PocketType.Legacy, box.FormFactor.Width, (Byte) 1, box.DeviceID);
                 try
                 {
                     device.AddCubie(cubie, box.Position - box.FormFactor.Offset);
@@ -300,7 +300,7 @@ namespace TordaNia {
                     int rowOffset = (row.Position - 1) * 6;
                     foreach (SystemBusDeviceInfo box in boxes)
                     {
-                        Cubie cubie = new Cubie(PocketType.CubieII, box.FormFactor.Width, box.FormFactor.Height,
+                        Cubie cubie = new Cubie(PocketType.DaVinci, box.FormFactor.Width, box.FormFactor.Height,
                                                 box.DeviceID);
                         device.AddCubie(drawer.Position, cubie, rowOffset + box.Position - box.FormFactor.Offset);
                     }
@@ -325,7 +325,7 @@ namespace TordaNia {
                 int rowOffset = (row.Position - 1) * 5;
                 foreach (SystemBusDeviceInfo box in boxes)
                 {
-                    Cubie cubie = new Cubie(PocketType.CubieII, box.FormFactor.Width, box.FormFactor.Height, box.DeviceID);
+                    Cubie cubie = new Cubie(PocketType.DaVinci, box.FormFactor.Width, box.FormFactor.Height, box.DeviceID);
                     device.AddCubie(cubie, rowOffset + box.Position - box.FormFactor.Offset);
                 }
             }
@@ -341,7 +341,7 @@ namespace TordaNia {
 
             List<SqlParameter> listParameters = new List<SqlParameter>() { new SqlParameter("@key", info.Key) };
 
-            if (sqlConnection.State == ConnectionState.Open)
+            if (sqlConnection.State == System.Data.ConnectionState.Open)
             {
                 try
                 {
@@ -358,7 +358,7 @@ namespace TordaNia {
                                 device.ReportInterval = Convert.ToUInt16(reader["ReportingIntervalAmount"]);
                                 device.Units = (Convert.ToChar(reader["UnitOfTemperatureInternalCode"]) == 'F')
                                                    ? SmartRemoteManagerDevice.TemperatureUnits.Fahrenheit
-                                                   : SmartRemoteManagerDevice.TemperatureUnits.Celsius;
+                                                   : SmartRemoteManagerDevice.TemperatureUnits.Centigrade;
                                 device.HighAlarmLimit = Convert.ToInt16(reader["TemperatureRangeUpperAmount"]);
                                 device.LowAlarmLimit = Convert.ToInt16(reader["TemperatureRangeLowerAmount"]);
                                 device.PutTemperatureInRange();
@@ -471,7 +471,7 @@ namespace TordaNia {
         private List<SystemBusDeviceInfo> GetDevices(string query, List<SqlParameter> sparams)
         {
             var deviceInfos = new List<SystemBusDeviceInfo>();
-            if (sqlConnection.State == ConnectionState.Open)
+            if (sqlConnection.State == System.Data.ConnectionState.Open)
             {
                 try
                 {
@@ -583,7 +583,7 @@ namespace TordaNia {
 
         public void CreateDevices(DeviceSet deviceSet, ProgressDialog pd)
         {
-            if (sqlConnection.State == ConnectionState.Open)
+            if (sqlConnection.State == System.Data.ConnectionState.Open)
             {
                 //Get the SystemBusDeviceInfo of the CabinetControllers located in this Dispensing Device
                 var cabinetControllers = GetCabinetControllers();
@@ -618,7 +618,7 @@ namespace TordaNia {
 
         public void Refresh()
         {
-            if (sqlConnection.State == ConnectionState.Open)
+            if (sqlConnection.State == System.Data.ConnectionState.Open)
             {
                 DeviceSet.Current.UpdateDeviceDesignations(RefreshDevices());
             }
@@ -657,7 +657,7 @@ namespace TordaNia {
         public Hashtable RefreshDevices()
         {
             var systemBusDevices = new Hashtable();
-            if (sqlConnection.State == ConnectionState.Open)
+            if (sqlConnection.State == System.Data.ConnectionState.Open)
             {
                 var deviceTable = new Dictionary<UInt40, Tuple<uint, BusDeviceType>>();
                 foreach (var device in DeviceSet.Current.Devices)
@@ -699,7 +699,7 @@ namespace TordaNia {
                                     continue;
                                 }
 
-                                object pNumber = reader["DeviceNumber"];
+                                object pNumber = reader["SN"];
                                 if (systemBusDeviceType != SystemBusDeviceType.CabinetController && pNumber != DBNull.Value)
                                 {
                                     object ssKey = reader["SSID"];
@@ -800,7 +800,7 @@ namespace TordaNia {
         public void OnStateChange(Object sender, StateChangeEventArgs e)
         {
 
-            if (e.CurrentState == ConnectionState.Closed && e.OriginalState == ConnectionState.Open)
+            if (e.CurrentState == System.Data.ConnectionState.Closed && e.OriginalState == System.Data.ConnectionState.Open)
             {
                 Shutdown();
                 Initialize();
