@@ -641,7 +641,7 @@
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
          byte file = commandMessage[5];
-         if ((drawer != 1) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
             ec = ErrorCode.IllegalValue;
 
          int position = pocket + (row - 1)*6;
@@ -699,7 +699,7 @@
             return;
          }
 
-         if ((drawer != 1) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
             ec = ErrorCode.IllegalValue;
 
          int position = pocket + (row - 1)*6;
@@ -725,7 +725,7 @@
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
          byte file = commandMessage[5];
-         if ((drawer != 1) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
             ec = ErrorCode.IllegalValue;
 
          int position = pocket + (row - 1)*6;
@@ -748,7 +748,7 @@
          byte drawer = commandMessage[2];
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
-         if ((drawer != 1) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
             ec = ErrorCode.IllegalValue;
 
          int position = pocket + (row - 1)*6;
@@ -783,7 +783,7 @@
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
          byte file = commandMessage[5];
-         if ((drawer != 1) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
             ec = ErrorCode.IllegalValue;
          int position = pocket + (row - 1)*6;
 

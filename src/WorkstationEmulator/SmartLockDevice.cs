@@ -95,6 +95,7 @@ namespace TordaNia
             // toolTipOpen
             // 
             this.toolTipOpen.AutomaticDelay = 0;
+            this.toolTipOpen.AutoPopDelay = 32767;
             this.toolTipOpen.ShowAlways = true;
             // 
             // SmartLockDevice

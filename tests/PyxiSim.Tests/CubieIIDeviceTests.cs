@@ -161,6 +161,11 @@ namespace PyxiSim.Tests
                 Assert.Equal(ErrorCode.InvalidCommand, Reply(c));
                 c.Command("BR", 2, 2, 2, 0, 0, 4, 0);
                 Assert.Equal(new byte[4], Uploaded(c, ExceptionType.IncomingData, 1, 7));
+                c.Command("FF", 2, 2, 2);
+                Assert.Equal(ErrorCode.Success, Reply(c));
+                c.Command("FW", 2, 2, 2, 5, 4, 0, 0, 0, 4, 0xCA, 0xFE, 0xBA, 0xBE);
+                c.Command("FR", 2, 2, 2, 5);
+                Assert.Equal(new byte[] { 0xCA, 0xFE, 0xBA, 0xBE }, Uploaded(c, ExceptionType.ReadFileDataUpload, 1, 10));
 
                 // A drawer's serial numbers can give the module another ID.
                 var drawer1 = Find<CubieIIHalfHeightDrawerControl>(hh, d => d.DrawerNumber == 1);

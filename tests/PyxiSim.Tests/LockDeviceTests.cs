@@ -50,6 +50,30 @@ namespace PyxiSim.Tests
         }
 
         [Fact]
+        public void RestingTheMouseOnTheSmartLockTrackbarAndTheTemperatureButtonShowsTheirTooltips()
+        {
+            WorkspaceTests.NewSet();
+            var smartLock = WorkspaceTests.NewDevice("Double Height Smart Accessible Matrix", 53);
+            var remoteManager = WorkspaceTests.NewDevice("Enhanced SMART Remote Manager", 59);
+            var connector = Connect(smartLock);
+            Ui.Run(() =>
+            {
+                connector.Command("DU");
+                Ui.Field<Button>(smartLock, "buttonOpenClosed").PerformClick();
+                var trackBar = Ui.Field<TrackBar>(smartLock, "trackBarOpen");
+                trackBar.Value = 4;
+                Assert.Equal("4 - 1\"", Ui.Field<ToolTip>(smartLock, "toolTipOpen").GetToolTip(trackBar));
+                var button = Ui.Field<Button>(remoteManager, "buttonTemperatureState");
+                foreach (var control in new Control[] { trackBar, button })
+                {
+                    control.GetType().GetMethod("OnMouseEnter", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(control, new object[] { EventArgs.Empty });
+                    Ui.Pump(100);
+                }
+            });
+        }
+
+        [Fact]
         public void RemoteManagerKeyAndLatchCommands()
         {
             WorkspaceTests.NewSet();

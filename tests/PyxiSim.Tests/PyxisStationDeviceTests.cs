@@ -99,5 +99,27 @@ namespace PyxiSim.Tests
                 Assert.Equal(ErrorCode.InvalidCommand, connector.Replies.Last().Item1);
             });
         }
+
+        [Fact]
+        public void LegacyFlashModeTakesBootloaderCodesUntilTheReboot()
+        {
+            var d = NewDoorController();
+            var device = d.Item1;
+            var connector = d.Item2;
+            Ui.Run(() =>
+            {
+                connector.Command("FL");
+                Assert.Equal(ErrorCode.Success, connector.Replies.Single().Item1);
+                connector.Command("VN");
+                Assert.Single(connector.Replies);
+
+                device.InvokeDeviceCommandHandler(new byte[] { (byte)LegacyFlashCommandCodes.DCHPic16WriteWord, 0x00, 0x10, 0x34, 0x12 });
+                device.InvokeDeviceCommandHandler(new byte[] { (byte)LegacyFlashCommandCodes.DCHReboot });
+                Assert.Equal(new[] { ErrorCode.Success, ErrorCode.Success, ErrorCode.Success }, connector.Replies.Select(r => r.Item1).ToArray());
+
+                connector.Command("VN");
+                Assert.Equal(new object[] { (ushort)14, (ushort)0xAAAA, (ushort)0xAAAA }, connector.Replies.Last().Item2);
+            });
+        }
     }
 }

@@ -155,16 +155,42 @@ namespace PyxiSim.Tests
         }
 
         [Fact]
-        public void AChangedOptionSurvivesARestart()
+        public void ClosingTheSetWithADeviceSelectedInTheTreeKeepsTheProgramRunning()
+        {
+            NewSet();
+            NewDevice("Pyxis Station Door Controller", 3);
+            Ui.Run(() =>
+            {
+                Ui.Form.Activate();
+                Ui.Form.tabControlDeviceSet.SelectedIndex = 1;
+                var tree = DeviceTree();
+                tree.Focus();
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Ui.Field<ToolStripMenuItem>(Ui.Form, "menuItemClose").PerformClick();
+                Assert.Null(Ui.Form.DeviceSet);
+                Assert.Empty(Ui.Form.tabControlDeviceSet.TabPages);
+            });
+        }
+
+        [Fact]
+        public void AnOptionChangedInTheOptionsDialogSurvivesARestart()
         {
             Ui.Run(() =>
             {
                 var options = PyxiSimForm.Options;
-                options.General.bringToForegroundOnStatusChange = !options.General.bringToForegroundOnStatusChange;
+                var bringToForeground = options.General.bringToForegroundOnStatusChange;
+                Ui.WhenShown("OptionsForm", f =>
+                {
+                    var box = Find<CheckBox>(f, c => c.Text.StartsWith("Bring Simulator to foreground"));
+                    box.Checked = !box.Checked;
+                    Click(f, "OK");
+                });
+                Ui.Field<ToolStripMenuItem>(Ui.Form, "menuItemOptions").PerformClick();
+                Assert.NotEqual(bringToForeground, options.General.bringToForegroundOnStatusChange);
                 options.Save();
                 var restarted = new Options();
                 restarted.Load();
-                Assert.Equal(options.General.bringToForegroundOnStatusChange, restarted.General.bringToForegroundOnStatusChange);
+                Assert.NotEqual(bringToForeground, restarted.General.bringToForegroundOnStatusChange);
             });
         }
 

@@ -215,6 +215,7 @@ namespace TordaNia
 			settings.Connection.ClearConnectors();
 
 			parentForm.panelDevice.Controls.Clear();
+			parentForm.tabControlDeviceSet.Focus();
 			parentForm.tabControlDeviceSet.Controls.Clear();
 			foreach(KeyValuePair<UInt32,DeviceControl> kvp in _devices)
 			{

@@ -840,6 +840,7 @@ namespace TordaNia
             // toolTipTemperatureState
             // 
             this.toolTipTemperatureState.AutomaticDelay = 0;
+            this.toolTipTemperatureState.AutoPopDelay = 32767;
             this.toolTipTemperatureState.ShowAlways = true;
             // 
             // checkBoxKeepDelta

@@ -635,7 +635,7 @@ namespace TordaNia {
                             // the devicelist and the database should be re-linked.
                             DeviceControl dc = null;
                             if (DeviceSet.Current.Devices.Count != 0) {
-                                dc = DeviceSet.Current.Devices[deviceID];
+                                DeviceSet.Current.Devices.TryGetValue(deviceID, out dc);
                             }
                             if (dc != null) {
                                 // Check if the device is a mini drawer, cubie or JITrBUD base unit
