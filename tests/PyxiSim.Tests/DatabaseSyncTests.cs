@@ -63,11 +63,7 @@ namespace PyxiSim.Tests
                 Assert.Equal("Device 1", set.GetDevice(101).Designation);
 
                 // Device > Delete Device on 101: the refresh goes on with the devices the set still holds.
-                var deleted = set.GetDevice(101);
-                Func<TreeNodeCollection, TreeNode> find = null;
-                find = nodes => nodes.Cast<TreeNode>().Select(n => n.Tag == deleted ? n : find(n.Nodes)).FirstOrDefault(n => n != null);
-                var tree = WorkspaceTests.DeviceTree();
-                tree.SelectedNode = find(tree.Nodes);
+                WorkspaceTests.DeviceTree().SelectedNode = (TreeNode)set.GetDevice(101).Tag;
                 Ui.WhenShown("MessageBox", f => f.DialogResult = DialogResult.Yes);
                 set.DeleteDevice();
                 Execute("Vistant", "UPDATE PhysicalContainers SET Drawer = 19 WHERE DeviceAddress = 109");
