@@ -76,8 +76,8 @@
          this.Description = (string)info.GetValue("Description", typeof(string));
 
          this.memory = (byte[])info.GetValue("Memory", typeof(byte[]));
-         failureConditions.Changed += new FailureConditionsChangedHandler(FailureConditionsChanged);
          this.failureConditions = (DeviceFailureConditions)info.GetValue("Failures", typeof(DeviceFailureConditions));
+         failureConditions.Changed += new FailureConditionsChangedHandler(FailureConditionsChanged);
          FailureConditionsChanged(null);
 
          moabGridControl.LoadState(info);
@@ -634,6 +634,7 @@
          if (commandMessage.Length < 6)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 
@@ -682,6 +683,7 @@
          if (commandMessage.Length < 11)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 
@@ -718,6 +720,7 @@
          if (commandMessage.Length < 6)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 
@@ -742,6 +745,7 @@
          if (commandMessage.Length < 5)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 
@@ -776,6 +780,7 @@
          if (commandMessage.Length < 6)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 
@@ -1110,6 +1115,7 @@
          if (commandMessage.Length != 9)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 
@@ -1163,6 +1169,7 @@
          if (commandMessage.Length < 8)
          {
             ec = ErrorCode.IllegalNumberArgs;
+            Connector.SendCommandReply(ec);
             return;
          }
 

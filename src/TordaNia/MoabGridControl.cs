@@ -226,6 +226,7 @@ namespace TordaNia
             {
                 this.rows = value;
                 this.Size = this.DefaultGridSize;
+                this.InitializeCells();
             }
         }
 
@@ -900,8 +901,8 @@ namespace TordaNia
 
             // Check for fail condition
             ErrorCode ec = ErrorCode.Success;
-            if(this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Open, out ec) 
-            || this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.GroundFault, out ec))
+            if(position1 != 0 && (this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Open, out ec) 
+            || this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.GroundFault, out ec)))
                 return (ec);
 
             // Can we? If so, do it.
@@ -930,11 +931,11 @@ namespace TordaNia
 
             // Check for fail condition
             ErrorCode ec = ErrorCode.Success;
-            if (this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Release, out ec))
+            if (position1 != 0 && this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Release, out ec))
                 return (ec);
 
             // Is there a pocket at this position or to the left if it's a connector position?
-            if (unconditional || position1 != 0 && cells[position0].Cubie != null && (cells[cells[position0].LeftMostPosition].CellState & CellState.LatchedAndComm) != 0)
+            if (position1 != 0 && (unconditional || cells[position0].Cubie != null && (cells[cells[position0].LeftMostPosition].CellState & CellState.LatchedAndComm) != 0))
             {
                 this.cells[this.cells[position0].LeftMostPosition].CellState &= ~CellState.LatchedAndComm;
                 this.Invalidate();
@@ -952,7 +953,7 @@ namespace TordaNia
             // Check for fail condition
             ErrorCode ec = ErrorCode.Success;
             bool lowBattery;
-            if ((lowBattery = this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Read, out ec)) && ec != ErrorCode.Success)
+            if ((lowBattery = position1 != 0 && this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Read, out ec)) && ec != ErrorCode.Success)
                 return (ec);
 
             // Is there a pocket at this position or to the left if it's a connector position?
@@ -976,7 +977,7 @@ namespace TordaNia
 
             // Check for fail condition
             ErrorCode ec = ErrorCode.Success;
-            if (this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Write, out ec))
+            if (position1 != 0 && this.cells[this.cells[position0].LeftMostPosition].FailureConditions.ShouldFail(MoabCellFailureType.Write, out ec))
                 return (ec);
 
             // Is there a pocket at this position or to the left if it's a connector position?
@@ -1085,7 +1086,7 @@ namespace TordaNia
             int dragTo = this.MouseEventCell(new Point(e.X, e.Y));
             if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Right)
             {
-                if (this.dragStartPosition != -1 && dragStartPosition != dragTo && (cells[this.dragStartPosition].CellState & CellState.LatchedAndComm) == 0)
+                if (this.dragStartPosition != -1 && dragStartPosition != dragTo && (cells[cells[this.dragStartPosition].LeftMostPosition].CellState & CellState.LatchedAndComm) == 0)
                 {
                     string[] saPasteList = new string[1];
                     this.moveCubie = this.cells[this.dragStartPosition].Cubie;
@@ -1229,6 +1230,7 @@ namespace TordaNia
         private void CancelDrag_Clicked(object sender, EventArgs e)
         {
             this.dragCubie.ReleaseSerialNumber();
+            this.dragCubie = null;
             this.EndDrag();
         }
 

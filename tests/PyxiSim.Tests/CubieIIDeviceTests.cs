@@ -189,6 +189,15 @@ namespace PyxiSim.Tests
                 Assert.Equal(0xABCDEF1234UL, (ulong)m.GetDrawerConfiguration(1).Devices[0].DeviceID);
                 Assert.True(SerialNumberManager.SerialNumberIsAllocated(0xABCDEF1234UL));
                 Assert.False(SerialNumberManager.SerialNumberIsAllocated(oldRow));
+
+                // The same new number on two boards is a duplicate too: answering No keeps the old numbers.
+                Ui.WhenShown("MessageBox", f =>
+                {
+                    f.DialogResult = DialogResult.No;
+                    Ui.WhenShown("EditCubieIISerialNumbers", e => e.Close());
+                });
+                EditSerialNumbers(m, typeof(DeviceControl), "RB2", "ABCDEF0001", "RB3", "ABCDEF0001");
+                Assert.False(SerialNumberManager.SerialNumberIsAllocated(0xABCDEF0001UL));
             });
         }
 

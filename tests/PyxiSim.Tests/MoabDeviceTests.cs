@@ -28,8 +28,13 @@ namespace PyxiSim.Tests
         // A left click on a cell selects it, as the user does before Edit > Paste or a menu.
         private static void Select(MoabGridControl grid, int position1)
         {
+            Mouse(grid, "OnMouseUp", position1);
+        }
+
+        private static void Mouse(MoabGridControl grid, string handler, int position1)
+        {
             int p = position1 - 1;
-            typeof(MoabGridControl).GetMethod("OnMouseUp", Private).Invoke(grid, new object[] {
+            typeof(MoabGridControl).GetMethod(handler, Private).Invoke(grid, new object[] {
                 new MouseEventArgs(MouseButtons.Left, 1, p % 6 * 46 + 10, (4 - p / 6) * 68 + 10, 0) });
         }
 
@@ -108,6 +113,13 @@ namespace PyxiSim.Tests
                 connector.Command("PL", 0, 0, 7);
                 Assert.Equal(ErrorCode.Success, connector.Replies.Last().Item1);
                 Assert.Equal((byte)0x91, connector.Replies.Last().Item2[2]);
+                connector.Command("PL", 0, 0, 0);
+                Assert.Equal(ErrorCode.CubieCommError, connector.Replies.Last().Item1);
+                // A longer pop names the cubie in byte five; the reply gives that cubie's status.
+                connector.Command("PQ", 0, 0, 7, 5);
+                Assert.Equal((byte)0, connector.Replies.Last().Item2[2]);
+                connector.Command("PU", 0, 0, 7, 6);
+                Assert.Equal((byte)0, connector.Replies.Last().Item2[2]);
                 Toolbar("toolBarButtonCloseOpenCubies");
                 Assert.Equal(new object[] { (byte)7, (byte)0x81 }, connector.Exceptions.Last(e => e.Item1 == ExceptionType.CubieLidClosed).Item2);
 
@@ -167,6 +179,14 @@ namespace PyxiSim.Tests
                 Menu(grid, typeof(MoabGridControl), "Force Release");
                 Menu(grid, typeof(MoabGridControl), "Latch Cubie");
                 Assert.Equal(new[] { ExceptionType.CubieInserted, ExceptionType.CubieRemoved, ExceptionType.CubieInserted }, Events(connector));
+                // A latched cubie does not start a drag, not even from its right cell (the timer ends a drag that started).
+                Mouse(grid, "OnMouseDown", 5);
+                var dragging = new Timer { Interval = 500 };
+                dragging.Tick += (s, e) => { dragging.Stop(); throw new InvalidOperationException("A latched cubie is being dragged."); };
+                dragging.Start();
+                Mouse(grid, "OnMouseMove", 6);
+                dragging.Dispose();
+                Assert.Null(Ui.Field<Cubie>(grid, "moveCubie"));
 
                 Menu(grid, typeof(MoabGridControl), "Properties");
                 var viewer = Application.OpenForms.OfType<CubieProperties>().Single();
@@ -176,6 +196,7 @@ namespace PyxiSim.Tests
 
                 connector.Command("BR", 5, 0, 0);
                 Assert.Equal("QBMem", System.Text.Encoding.ASCII.GetString((byte[])connector.Replies.Last().Item2[0], 0, 5));
+                Assert.Equal(10, BitConverter.ToUInt16((byte[])connector.Replies.Last().Item2[0], 8));
 
                 connector.Command("QI", 5);
                 var serial = BitConverter.ToUInt64((byte[])connector.Replies.Last().Item2[0], 6);
@@ -198,6 +219,12 @@ namespace PyxiSim.Tests
                 var cubie = new Cubie(PocketType.Legacy, 3, 1, Cubie.GetNextSerialNumber(PocketType.Legacy));
                 var formatter = new MemoryFormatter(new CubieMemoryFormatDescriptor { medID = "MED42" }) { EnableCRC = true };
                 formatter.Serialize(cubie.Memory, false);
+                // Erased memory after the label: a reader that misses the field lengths runs into it.
+                for (int i = 0x100; i < Cubie.MaxMemory; i++)
+                    cubie.Memory[i] = 0xFF;
+                var read = new CubieMemoryFormatDescriptor();
+                Assert.True(new MemoryFormatter(read) { EnableCRC = true }.Deserialize(cubie.Memory));
+                Assert.Equal("MED42", read.medID);
                 var file = cubie.ToFile();
                 Clipboard.SetDataObject(new DataObject(DataFormats.FileDrop, new[] { file }), true);
 
@@ -219,6 +246,17 @@ namespace PyxiSim.Tests
                         new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 1, at.X, at.Y, DragDropEffects.All, DragDropEffects.Move) });
                 Assert.False(File.Exists(file));
                 Assert.Equal(0x83, other.GetCubieStatus(2));
+
+                // A copy has memory of its own; a cancelled drop gives back only the serial number the drag took.
+                var copy = cubie.Clone();
+                copy.Memory[0] ^= 0xFF;
+                Assert.Equal((byte)'Q', cubie.Memory[0]);
+                file = copy.ToFile();
+                typeof(MoabGridControl).GetMethod("OnDragOver", Private).Invoke(other, new object[] {
+                    new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 2, at.X, at.Y, DragDropEffects.All, DragDropEffects.Move) });
+                typeof(MoabGridControl).GetMethod("CancelDrag_Clicked", Private).Invoke(other, new object[] { null, null });
+                File.Delete(file);
+                Assert.True(SerialNumberManager.SerialNumberIsAllocated(copy.SerialNumber));
             });
         }
 
@@ -288,6 +326,8 @@ namespace PyxiSim.Tests
                 grid.GetFileInformation(1, 3, out info);
                 Assert.Equal(new byte[] { 3, 70, 0 }, info.GetBytes().Take(3));
                 Assert.Equal(CrcCalculator.Calculate(data, 0, 70).ToUInt16(), info.Crc);
+                var crc = CrcCalculator.Calculate(data, 0, 70);
+                Assert.Equal(0, ((IComparable)crc).CompareTo(crc.SwapByteOrder()));
 
                 Assert.Equal(ErrorCode.PocketFileSystemInsufficientMemory, grid.WriteFile(1, 4, 0, 1979 - 64, new byte[1]));
                 cubie.Memory[2 * 32 + 10] ^= 0xFF;
@@ -295,6 +335,9 @@ namespace PyxiSim.Tests
                 Assert.Equal(ErrorCode.Success, grid.DeleteFile(1, 3));
                 Assert.Equal(ErrorCode.PocketFileSystemFileNotFound, grid.GetFileInformation(1, 3, out info));
                 Assert.Equal(ErrorCode.Success, grid.WriteFile(1, 4, 0, 1979 - 64, new byte[1]));
+
+                grid.Rows = 6;
+                Assert.Equal(0, grid.GetCubieStatus(36));
             });
         }
     }

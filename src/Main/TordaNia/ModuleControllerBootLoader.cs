@@ -62,7 +62,7 @@ namespace TordaNia
             else
             {
                 responseData[0] = BootLoaderMajorVersion;       // Major Version
-                responseData[1] = 1;                            // Minor Version
+                responseData[1] = BootLoaderMinorVersion;       // Minor Version
                 responseData[2] = 0;                            // Reserved = 0
             }
             _inBootLoadMode = 1;

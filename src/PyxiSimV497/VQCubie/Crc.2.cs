@@ -55,7 +55,7 @@ namespace TordaNia
 
         public int CompareTo(object value)
         {
-            return _value.CompareTo(value);
+            return value is Crc ? CompareTo((Crc)value) : _value.CompareTo(value);
         }
 
         #endregion
@@ -137,12 +137,12 @@ namespace TordaNia
 
         public override bool Equals(object obj)
         {
-            return (obj is Crc) && (_value == (UInt16) ((Crc) obj));
+            return (obj is Crc) && Equals((Crc) obj);
         }
 
         public override int GetHashCode()
         {
-            return _value.GetHashCode();
+            return (IsBigEndian ? _value.Swap() : _value).GetHashCode();
         }
 
         public override string ToString()

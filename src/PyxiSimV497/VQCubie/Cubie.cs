@@ -14,7 +14,7 @@ namespace TordaNia
     {
         public const ushort MaxMemory = 2048;
         public const string Extension = ".vqb";
-        private readonly byte[] memory = new byte[MaxMemory];
+        private byte[] memory = new byte[MaxMemory];
         private bool open = false;
         private UInt40 serialNumber;
         private byte _width;
@@ -175,6 +175,7 @@ namespace TordaNia
         public Cubie Clone()
         {
             Cubie newCubie = (Cubie)this.MemberwiseClone();
+            newCubie.memory = (byte[])this.memory.Clone();
             if (!PyxiSimForm.Options.Cubie.AllowDuplicateSerialNumbers(this._type))
             {
                 newCubie.SerialNumber = GetNextSerialNumber(this._type);

@@ -155,7 +155,7 @@ namespace TordaNia
                 tag = System.Text.Encoding.ASCII.GetString(
                     memReader.ReadBytes(3));
                 fieldLen = memReader.ReadByte();
-                len -= 4;
+                len -= 4 + fieldLen;
                 if (fieldLen != 0)
                 {
                     field = memReader.ReadBytes(fieldLen);

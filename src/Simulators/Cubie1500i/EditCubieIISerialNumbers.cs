@@ -139,7 +139,8 @@ namespace TordaNia
 			{
 				for ( int i = 0; i < NumRows; i++ )
 				{
-					if ( (ulong) rowBoardSerialNumbers[ i ] != (ulong) _serialNumbers.RowBoards[ i ] && SerialNumberManager.SerialNumberIsAllocated( rowBoardSerialNumbers[ i ] ) )
+					if ( (ulong) rowBoardSerialNumbers[ i ] != (ulong) _serialNumbers.RowBoards[ i ] && ( SerialNumberManager.SerialNumberIsAllocated( rowBoardSerialNumbers[ i ] ) ||
+						(ulong) rowBoardSerialNumbers[ i ] == drawerControllerSerialNumber || Array.FindIndex( rowBoardSerialNumbers, 0, NumRows, s => (ulong) s == (ulong) rowBoardSerialNumbers[ i ] ) != i ) )
 					{
 						duplicateSerialNumbersFound = true;
 						break;

@@ -55,13 +55,14 @@ namespace TordaNia
 			}
 
 			int bytesRemaining = bytes - headerLength;
+			fields = false;
 
 			while (bytesRemaining > 0)
 			{
 				string tag = Encoding.ASCII.GetString(br.ReadBytes(3));
 				byte length = br.ReadByte();
 
-				bytesRemaining -= sizeof(uint)/sizeof(byte);
+				bytesRemaining -= sizeof(uint)/sizeof(byte) + length;
 				if (length == 0)
 				{
 					continue;
@@ -136,7 +137,7 @@ namespace TordaNia
 				}
 			}
 			
-			ushort dataLength = (ushort)(ms.Position + sizeof(byte));
+			ushort dataLength = (ushort)ms.Position;
 			ushort lengthPosition = (ushort)(fullFormatTag.Length + Marshal.SizeOf(mfd.FormatVersion));
 			ms.Seek(lengthPosition, SeekOrigin.Begin);
 			bw.Write(dataLength);

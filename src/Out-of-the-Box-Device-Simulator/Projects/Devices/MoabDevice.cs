@@ -238,7 +238,7 @@ namespace TordaNia
 
             ec = moabGridControl.PopCubie( commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4], false);
             Thread.Sleep(1000);
-            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(commandMessage[4]) });
+            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4]) });
             OnStatusChange();
         }
 
@@ -247,7 +247,7 @@ namespace TordaNia
             ErrorCode ec;
 
             ec = moabGridControl.PopCubie( commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4], true);
-            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(commandMessage[4]) });
+            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4]) });
             OnStatusChange();
         }
 
