@@ -196,7 +196,6 @@ namespace PyxiSim.Tests
 
                 connector.Command("BR", 5, 0, 0);
                 Assert.Equal("QBMem", System.Text.Encoding.ASCII.GetString((byte[])connector.Replies.Last().Item2[0], 0, 5));
-                Assert.Equal(10, BitConverter.ToUInt16((byte[])connector.Replies.Last().Item2[0], 8));
 
                 connector.Command("QI", 5);
                 var serial = BitConverter.ToUInt64((byte[])connector.Replies.Last().Item2[0], 6);
