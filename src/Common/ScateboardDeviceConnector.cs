@@ -99,7 +99,8 @@ namespace TordaNia
 			DeviceID = Utils.Swap(br.ReadUInt32());
 			TimeoutMsec = Utils.Swap(br.ReadUInt16());
 			ErrorCode = br.ReadByte();
-			br.ReadBytes(3);
+			TypeMajor = br.ReadByte();
+			br.ReadBytes(2);
 			Message = br.ReadBytes(ByteCount - HeaderSize);
 		}
 

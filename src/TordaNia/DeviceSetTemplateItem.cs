@@ -128,9 +128,9 @@ namespace TordaNia
 
         void ClearDynamicProperties(Type exceptType)
         {
-            foreach (KeyValuePair<string, object> pair in dynamicProperties)
+            foreach (KeyValuePair<string, object> pair in new List<KeyValuePair<string, object>>(dynamicProperties))
             {
-                if (!(pair.Value.GetType().Equals(exceptType)))
+                if (pair.Value == null || !(pair.Value.GetType().Equals(exceptType)))
                     dynamicProperties.Remove(pair.Key);
             }
         }

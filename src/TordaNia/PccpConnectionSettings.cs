@@ -154,6 +154,7 @@ namespace TordaNia
             this.textBoxPort.Name = "textBoxPort";
             this.textBoxPort.Size = new System.Drawing.Size(168, 22);
             this.textBoxPort.TabIndex = 8;
+            this.textBoxPort.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.textBoxPort_KeyPress);
             // 
             // textBoxSerialNumber
             // 

@@ -134,7 +134,10 @@ namespace TordaNia
         private static void SetStatus(ToolStripStatusLabel label, string text, StatusLevel level)
         {
             label.Text = text;
+            var oldImage = label.Image;
             label.Image = StatusImage(level);
+            if (oldImage != null)
+                oldImage.Dispose();
         }
 
         private static Image StatusImage(StatusLevel level)
@@ -191,7 +194,7 @@ namespace TordaNia
             {
                 using (var stream = File.OpenRead(fileName))
                 {
-                    deviceSet = (DeviceSet)new BinaryFormatter().Deserialize(stream);
+                    deviceSet = (DeviceSet)new BinaryFormatter { Binder = new DeviceSetBinder() }.Deserialize(stream);
                     DeviceSetPersistStatic.Deserialize(stream);
                 }
             }

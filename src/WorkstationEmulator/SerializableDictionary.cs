@@ -22,7 +22,7 @@ namespace TordaNia
             base.Add(key, value);
 
             // auto include derived types of TValue
-            if (value.GetType().IsSubclassOf(typeof(TValue)))
+            if (value != null && value.GetType().IsSubclassOf(typeof(TValue)))
             {
                 includeTypes.Add(value.GetType());
             }

@@ -32,6 +32,28 @@ namespace PyxiSim.Tests
             });
         }
 
+        [Fact]
+        public void ChoosingNoSyncAfterOneWithOptionsTurnsTheSettingsButtonOff()
+        {
+            bool withOptions = false, withNone = true;
+            Ui.Run(() =>
+            {
+                Ui.WhenShown("DeviceSetFactory", f =>
+                {
+                    var syncs = WorkspaceTests.Find<ComboBox>(f, c => c.Items.Cast<object>().Any(i => i.ToString() == "Supply"));
+                    var settings = WorkspaceTests.Find<Button>(f, b => b.Name == "buttonDBSSettings");
+                    syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == "Supply");
+                    withOptions = settings.Enabled;
+                    syncs.SelectedIndex = 0;
+                    withNone = settings.Enabled;
+                    WorkspaceTests.Click(f, "Cancel");
+                });
+                Ui.Form.NewDeviceSet();
+            });
+            Assert.True(withOptions);
+            Assert.False(withNone);
+        }
+
         private static void Execute(string dsn, string sql)
         {
             using (var connection = new OdbcConnection("DSN=" + dsn))

@@ -194,6 +194,11 @@ namespace PyxiSim.Tests
             Ui.Run(() =>
             {
                 var settings = (PccpConnectionSettings)PccpConnection.Instance.SettingsControl;
+                // The port box takes digits only.
+                var letter = new KeyPressEventArgs('a');
+                typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(WorkspaceTests.Find<TextBox>(settings, t => t.Name == "textBoxPort"), new object[] { letter });
+                Assert.True(letter.Handled);
                 settings.SerialNumber = (UInt40)0x1234567890ul;
                 settings.CabinetEmulationType = CabinetEmulationType.PyxisMini;
                 set.settings.Connection.Disconnect();

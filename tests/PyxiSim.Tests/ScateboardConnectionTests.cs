@@ -67,7 +67,7 @@ namespace PyxiSim.Tests
                         bytes[0] = (byte)count;
                         for (int offset = 1; offset < count; )
                             offset += client.Read(bytes, offset, count - offset);
-                        received.Add(new ScateboardPacket(bytes) { TypeMajor = bytes[13] });
+                        received.Add(new ScateboardPacket(bytes));
                     }
                 }
                 catch (Exception) { } // the test closed the pipe

@@ -63,6 +63,7 @@ namespace TordaNia
 				_devices.Remove(device.DeviceID);
 				SerialNumberManager.FreeSerialNumber((UInt40)(ulong)device.DeviceID);
 				PyxiSimForm.ActiveForm.panelDevice.Controls.Remove(device);
+				device.StatusChange -= new DeviceEventHandler(OnDeviceStatusChange);
 				currentNode.Parent.Nodes.Remove(currentNode);
 				if (parentNode.Nodes.Count == 0)
 				{
@@ -71,6 +72,7 @@ namespace TordaNia
 				device.DeviceID = newDeviceID;
 				AddDevice(device);
 				SerialNumberManager.AllocateSerialNumber((UInt40)(ulong)newDeviceID);
+				return true;
 			}
 
 			return false;

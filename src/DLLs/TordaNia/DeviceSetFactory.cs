@@ -194,7 +194,7 @@ namespace TordaNia
 				MessageBox.Show("You must specify a name for the device set.",title,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 				return;
 			}
-			if(textBoxName.Text.IndexOfAny(Path.GetInvalidPathChars())!=-1)
+			if(textBoxName.Text.IndexOfAny(Path.GetInvalidFileNameChars())!=-1)
 			{
 				MessageBox.Show("The name must not contain invalid file name characters.",title,MessageBoxButtons.OK,MessageBoxIcon.Warning);
 				return;
@@ -228,6 +228,7 @@ namespace TordaNia
 			}
 			else
 			{
+				buttonDBSSettings.Enabled=false;
 				checkBoxCreateFromDBSync.Checked=false;
 			}
 			checkBoxCreateFromDBSync.Enabled = (dbs!=null)?dbs.CanCreateDevices:false;

@@ -34,6 +34,8 @@ namespace TordaNia
             this.conditions = conditions;
             this.occurrence = conditions.Occurrence;
             this.frequency = conditions.Frequency;
+            if (this.frequency != 0)
+                this.numericUpDownFrequency.Value = this.frequency;
 
             int cur;
             this.comboBoxType.DataSource = conditions.GetFailureNames(out cur);

@@ -24,12 +24,12 @@ namespace TordaNia.Properties
 
         internal static Bitmap locked
         {
-            get { return new Icon(typeof(PyxiSimForm), "locked.ico").ToBitmap(); }
+            get { using (var icon = new Icon(typeof(PyxiSimForm), "locked.ico")) return icon.ToBitmap(); }
         }
 
         internal static Bitmap unlocked
         {
-            get { return new Icon(typeof(PyxiSimForm), "unlocked.ico").ToBitmap(); }
+            get { using (var icon = new Icon(typeof(PyxiSimForm), "unlocked.ico")) return icon.ToBitmap(); }
         }
 
         internal static Icon GarmentSet

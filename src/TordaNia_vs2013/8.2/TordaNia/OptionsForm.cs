@@ -373,6 +373,7 @@ namespace TordaNia
             this.tabControlOptions.SelectedIndex = 0;
             this.tabControlOptions.Size = new Size(0x178, 0x149);
             this.tabControlOptions.TabIndex = 0;
+            this.tabControlOptions.SelectedIndexChanged += new EventHandler(this.tabControlOptions_SelectedIndexChanged);
             this.tabPageRFID.Controls.Add(this.groupBoxTagDisplayFormat);
             this.tabPageRFID.Location = new System.Drawing.Point(4, 0x16);
             this.tabPageRFID.Name = "tabPageRFID";
