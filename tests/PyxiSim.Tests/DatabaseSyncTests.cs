@@ -54,12 +54,49 @@ namespace PyxiSim.Tests
             Assert.False(withNone);
         }
 
+        [Fact]
+        public void TheSyncOptionsTakeAnEmptyRefreshInterval()
+        {
+            Ui.Run(() =>
+            {
+                Ui.WhenShown("DeviceSetFactory", f =>
+                {
+                    var syncs = WorkspaceTests.Find<ComboBox>(f, c => c.Items.Cast<object>().Any(i => i.ToString() == "Supply"));
+                    syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == "Supply");
+                    Ui.WhenShown("SupplySyncOptionsForm", o =>
+                    {
+                        WorkspaceTests.Find<TextBox>(o, t => t.Name == "textBoxRefreshInterval").Text = "";
+                        WorkspaceTests.Click(o, "OK");
+                    });
+                    WorkspaceTests.Find<Button>(f, b => b.Name == "buttonDBSSettings").PerformClick();
+                    WorkspaceTests.Click(f, "Cancel");
+                });
+                Ui.Form.NewDeviceSet();
+            });
+        }
+
         private static void Execute(string dsn, string sql)
         {
             using (var connection = new OdbcConnection("DSN=" + dsn))
             {
                 connection.Open();
                 new OdbcCommand(sql, connection).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void AControlPointMiniDrawerOfAnotherTrayCountKeepsItsDefaultTrays()
+        {
+            Execute("Vistant", "INSERT INTO PhysicalContainers (ContainerID, DeviceAddress, DeviceType, NumPockets, Drawer, Subdrawer) VALUES " +
+                "(90, 110, 10, 4, 10, 1), (91, 110, 10, 4, 10, 2), (92, 110, 10, 4, 10, 3), (93, 110, 10, 4, 10, 4), (94, 110, 10, 4, 10, 5)");
+            try
+            {
+                var set = NewSetFromDatabase("Control Point");
+                Ui.Run(() => Assert.IsType<MiniDrawerDevice>(set.GetDevice(110)));
+            }
+            finally
+            {
+                Execute("Vistant", "DELETE FROM PhysicalContainers WHERE DeviceAddress = 110");
             }
         }
 

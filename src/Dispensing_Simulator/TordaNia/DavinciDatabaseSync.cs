@@ -249,10 +249,10 @@ namespace TordaNia {
             if( refreshTimer == null )
             {
                 refreshTimer = new System.Windows.Forms.Timer();
-                refreshTimer.Interval = refreshInterval;
                 refreshTimer.Tick += refreshTimerTick;
             }
 
+            refreshTimer.Interval = refreshInterval;
             refreshTimer.Start();
         }
 
@@ -719,7 +719,8 @@ namespace TordaNia {
                                     {
                                         var dev = DeviceSet.Current.Devices[(uint)deviceId];
                                         if ( (BusDeviceTypeToSystemBusDeviceTypeDictionary.ContainsKey((BusDeviceType)dev.DeviceType))
-                                            && (BusDeviceTypeToSystemBusDeviceTypeDictionary[(BusDeviceType)dev.DeviceType] == systemBusDeviceType))
+                                            && (BusDeviceTypeToSystemBusDeviceTypeDictionary[(BusDeviceType)dev.DeviceType] == systemBusDeviceType)
+                                            && !systemBusDevices.ContainsKey((uint)deviceId))
                                             systemBusDevices.Add((uint)deviceId, ssKey);
                                     }
                                 }

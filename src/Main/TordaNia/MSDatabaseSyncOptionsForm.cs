@@ -47,7 +47,8 @@ namespace TordaNia
 		{
 			get
 			{
-				return int.Parse(textBoxRefreshInterval.Text);
+				int refreshInterval;
+				return int.TryParse(textBoxRefreshInterval.Text, out refreshInterval) ? refreshInterval : 5000;
 			}
 
 			set

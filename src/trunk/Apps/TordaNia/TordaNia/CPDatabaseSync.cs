@@ -292,9 +292,9 @@ namespace TordaNia {
             }
             if (refreshTimer == null) {
                 refreshTimer = new Timer();
-                refreshTimer.Interval = refreshInterval;
                 refreshTimer.Tick += new EventHandler(refreshTimerTick);
             }
+            refreshTimer.Interval = refreshInterval;
             refreshTimer.Start();
         }
 
@@ -415,6 +415,7 @@ namespace TordaNia {
                 OdbcCommand comm = new OdbcCommand(sql, conn);
                 OdbcDataReader odr = comm.ExecuteReader();
                 if (!odr.Read()) {
+                    odr.Close();
                     return null;
                 }
                 int itemID = Convert.ToInt32(odr["ItemID"]);
@@ -426,11 +427,13 @@ namespace TordaNia {
                 comm = new OdbcCommand(sql, conn);
                 odr = comm.ExecuteReader();
                 if (!odr.Read()) {
+                    odr.Close();
                     return null;
                 }
 
                 string itemNumber = Convert.ToString(odr["ItemNumber"]);
                 ii = new ItemInfo(Convert.ToString(odr["Description"]), quantity, itemNumber);
+                odr.Close();
             } catch (System.InvalidOperationException) {
                 //Unexpected, but ignore
             }
@@ -739,6 +742,8 @@ namespace TordaNia {
                     case 18:
                         configs = MiniDrawerDevice.config18;
                         break;
+                    default:
+                        return;
                 }
 
                 for (int i = 0; i < trays; ++i) {
