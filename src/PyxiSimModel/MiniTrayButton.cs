@@ -307,7 +307,8 @@ namespace TordaNia {
         }
 
         private void OnGPError(GPErrorTypes types) {
-            listener.OnGPError(this, types);
+            if (listener != null)
+                listener.OnGPError(this, types);
         }
         private void OnPushedIn() {
             if (listener != null) {

@@ -101,6 +101,25 @@ namespace PyxiSim.Tests
         }
 
         [Fact]
+        public void LatchAmbiguousIsReportedUntilTheDoorIsOpened()
+        {
+            WorkspaceTests.NewSet();
+            var device = WorkspaceTests.NewDevice("Enhanced Remote Manager", 16);
+            var connector = Connect(device);
+            Ui.Run(() =>
+            {
+                Ui.Field<Button>(device, "buttonKey").PerformClick();
+                Ui.Field<RadioButton>(device, "radioButtonLatchAmbigous").Checked = true;
+                var ambiguous = connector.Exceptions.Last();
+                Assert.Equal(ExceptionType.LatchAmbiguous, ambiguous.Item1);
+                Assert.Equal(8, ((byte[])ambiguous.Item2[0])[1] & 8);
+                Ui.Field<Button>(device, "buttonOpenClosed").PerformClick();
+                connector.Command("ST");
+                Assert.Equal(0, ((byte[])connector.Replies.Last().Item2[0])[1] & 8);
+            });
+        }
+
+        [Fact]
         public void SmartRemoteManagerTemperatureCommandsAndReports()
         {
             WorkspaceTests.NewSet();
@@ -128,6 +147,16 @@ namespace PyxiSim.Tests
                 var report = connector.Exceptions.Single();
                 Assert.Equal(ExceptionType.TemperatureReport, report.Item1);
                 Assert.Equal(new object[] { (byte)0x01, (byte)50, (byte)0, (byte)0, (byte)0 }, report.Item2);
+
+                // Throttled: a change is reported once five minutes are up, though the temperature held still until then.
+                var state = typeof(SmartRemoteManagerDevice).GetProperty("CurrentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(device);
+                var tick = state.GetType().GetMethod("OneSecondTick");
+                for (int i = 0; i < 300; i++)
+                    tick.Invoke(state, null);
+                Ui.Field<NumericUpDown>(device, "numericUpDownCurrentTemperature").Value = 51;
+                connector.Exceptions.Clear();
+                tick.Invoke(state, null);
+                Assert.Equal((byte)0x03, connector.Exceptions.Single(e => e.Item1 == ExceptionType.TemperatureReport).Item2[0]);
             });
         }
 

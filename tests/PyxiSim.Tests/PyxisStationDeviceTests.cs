@@ -67,8 +67,7 @@ namespace PyxiSim.Tests
                 failures.FailureType = DeviceFailureType.Close;
                 DoorButton(device, 1).PerformClick();
                 Ui.Pump(200);
-                Assert.Equal(ExceptionType.DoorClosed, connector.Exceptions[0].Item1);
-                Assert.Equal(ExceptionType.DoorOpened, connector.Exceptions[1].Item1);
+                Assert.Equal(new[] { ExceptionType.DoorClosed, ExceptionType.DoorOpened }, connector.Exceptions.Select(e => e.Item1).ToArray());
                 Assert.Equal((byte)1, connector.Exceptions[1].Item2[0]);
                 Assert.Equal("Open", DoorButton(device, 1).Text);
 

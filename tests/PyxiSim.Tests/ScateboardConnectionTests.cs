@@ -189,10 +189,12 @@ namespace PyxiSim.Tests
         public void TheSetSavesAndReopensWithThePipeNameAndTheFlexbarsAndCues()
         {
             var drawer = (PushToTakeLockDevice)WorkspaceTests.NewDevice("Low Speed Drawer", 5);
+            var battery = WorkspaceTests.NewDevice("Low Speed Battery Monitor", 3);
             var file = Path.Combine(Path.GetTempPath(), "scateboard-test" + DeviceSet.Extension);
             Ui.Run(() =>
             {
                 SetPipeName();
+                WorkspaceTests.Find<RadioButton>(battery, r => r.Text == "Discharging").PerformClick();
                 WorkspaceTests.Find<RadioButton>(drawer, r => r.Text == "Cath-rack").PerformClick();
                 drawer.EnableCues(new Hashtable { { 2, "Gauze" }, { 25, "Tape" } });
                 Ui.Form.SaveDeviceSet(file);
@@ -208,6 +210,7 @@ namespace PyxiSim.Tests
                 var cues = WorkspaceTests.Find<FlexbarSet>(reopened, f => true).Cues;
                 Assert.Equal(new[] { null, "Gauze" }, cues[0].Take(2));
                 Assert.Equal("Tape", cues[3][0]);
+                Assert.True(WorkspaceTests.Find<RadioButton>(Ui.Form.DeviceSet.GetDevice(0x80000003), r => r.Text == "Discharging").Checked);
             });
         }
     }

@@ -358,7 +358,7 @@ namespace TordaNia
             ErrorCode status = ErrorCode.Success; // if a close failure is configured, force the door open again
 
             if (failureConditions.ShouldFail(DeviceFailureType.Close, out status)) {
-                BeginInvoke(new voidVoidDelegate(ForceOpen));
+                BeginInvoke(new Action<Button, bool>(PopDevice), button, true);
             }
             
         }

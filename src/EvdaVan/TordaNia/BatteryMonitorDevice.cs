@@ -77,6 +77,7 @@ namespace TordaNia
 		{
 			CommonInit();
 			this.radioButtonCharging.Checked = (bool)info.GetValue("ChargingState", typeof(bool));
+			this.radioButtonDischarging.Checked = !this.radioButtonCharging.Checked;
 			this.trackBarCharge.Value = (int)info.GetValue("ChargePercentage", typeof(int));
 		}
 

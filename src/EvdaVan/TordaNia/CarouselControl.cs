@@ -402,13 +402,14 @@ namespace TordaNia
 				SizeF numberSize = gr.MeasureString(s, f);
 				RectangleF drawRect = new RectangleF(new PointF(0, 0), numberSize);
 				drawRect.Offset(-(numberSize.Width / 2), center.Y / 2 - numberSize.Height * 2);
-				gr.DrawString(s, f, new SolidBrush(Color.Black), drawRect, format);
+				gr.DrawString(s, f, Brushes.Black, drawRect, format);
 
 				gr.RotateTransform(-this.sweep);
 			}
 
 			/* Clean up after drawing the numbers. */
 			f.Dispose();
+			format.Dispose();
 
 			/* Reset our transforms before drawing....we apply addition transforms when drawing the pie. */
 			gr.ResetTransform();

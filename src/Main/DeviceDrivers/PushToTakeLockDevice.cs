@@ -446,7 +446,7 @@ namespace TordaNia
 			cycleTimer += enunciatorsTimer.Interval;
 			if (beeperMode == EnunciatorMode.Once)
 			{
-				beepOnceTimer += beepOnceDuration;
+				beepOnceTimer += enunciatorsTimer.Interval;
 				if (beepOnceTimer > beepOnceDuration)
 					beepOnceTimer = 0;
 			}
@@ -624,6 +624,8 @@ namespace TordaNia
 		{
 			if (disposing && (components != null))
 				components.Dispose();
+			if (disposing)
+				enunciatorsTimer.Dispose();
 
 			base.Dispose(disposing);
 		}

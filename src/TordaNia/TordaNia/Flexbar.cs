@@ -166,7 +166,7 @@ namespace TordaNia
                 cues = value;
                 for (int i = 0; i < numBins; i++)
                 {
-                    if (cues == null || cues[i] != null)
+                    if (cues == null || i < cues.Length && cues[i] != null)
                     {
                         // Enable if there is an entry for this destination. Color bright
                         buttonTakeReturn[2 * i].DrawDark =

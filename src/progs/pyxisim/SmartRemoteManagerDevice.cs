@@ -1214,7 +1214,7 @@ namespace TordaNia
             }
             public override void OneSecondTick()
             {
-                if (++outOfRangeLimitTimer == OutOfRangeAlarmTimeThreshold
+                if (++outOfRangeLimitTimer >= OutOfRangeAlarmTimeThreshold
                     && srmDevice.Temperature != prevTemperature)
                 {
                     SendTemperatureReport(true);

@@ -264,7 +264,7 @@ namespace TordaNia
             {
                 this.SetLocked();
             }
-            this.radioButtonLatchAmbigous.Checked = false;
+            this.LatchIsAmbiguous = this.radioButtonLatchAmbigous.Checked = false;
             this.CheckLatchAmbiguousEnabled();
         }
 
@@ -387,6 +387,10 @@ namespace TordaNia
             {
                 this.components.Dispose();
             }
+            if (disposing)
+            {
+                this.enunciatorsTimer.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -467,8 +471,8 @@ namespace TordaNia
         {
             if (this.radioButtonLatchAmbigous.Checked)
             {
-                this.SendDeviceLatchException(ExceptionType.LatchAmbiguous);
                 this.LatchIsAmbiguous = true;
+                this.SendDeviceLatchException(ExceptionType.LatchAmbiguous);
             }
         }
 
