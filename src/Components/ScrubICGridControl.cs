@@ -729,6 +729,7 @@ namespace TordaNia
             bitmapDoor = CreateDoorBitmap(cells[0].Rectangle.Size);
 
             Invalidate();
+            base.OnSizeChanged(e);
         }
 
         protected override void OnPaint(PaintEventArgs pe)

@@ -471,6 +471,7 @@ namespace TordaNia
 				return;
 
 			this.currentScanItemIndex = 0;
+			this.scanStartSent = false;
 			this.currentRequestTagIndex = -1;
 			this.currentScanSendDelta = sendDeltaMessages;
 			this.pictureBoxScanning.Visible = true;
@@ -512,6 +513,7 @@ namespace TordaNia
 		}
 
 		private bool scanListChanged;
+		private bool scanStartSent;
 		private bool lastScanCanceled = false;
 		private const int defaultScanStartDelay = 500;
 		private const int defaultScanItemInterval = 50;
@@ -520,8 +522,9 @@ namespace TordaNia
 		{
 			this.scanTimer.Stop();
 
-			if(this.currentScanItemIndex == 0)
+			if(!this.scanStartSent)
 			{
+				this.scanStartSent = true;
 				this.Connector.SendException(this.DeviceID, ExceptionType.TagScanStartStop, (byte)RequestTagCheckStatus.TagScanStarted, Convert.ToByte(this.currentScanSendDelta));
 				this.scanTimer.Interval = this.scanTimings.scanItemInterval;
 			}
@@ -991,6 +994,11 @@ namespace TordaNia
 		{
 			if (disposing && this.components != null)
 				this.components.Dispose();
+			if (disposing)
+			{
+				this.enunciatorsTimer.Dispose();
+				this.scanTimer.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 

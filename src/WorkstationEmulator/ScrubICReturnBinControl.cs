@@ -242,7 +242,8 @@ namespace TordaNia
 
         private void ScrubICReturnBinControl_Click(object sender, EventArgs e)
         {
-            Open = (!open && unlocked);
+            if (open || unlocked)
+                Open = !open;
         }
 
         [

@@ -60,6 +60,7 @@ namespace PyxiSim.Tests
             var cabinet = NewCabinet(40, new TestConnector());
             Ui.Run(() =>
             {
+                var startDelay = cabinet.ScanTimings.scanStartDelay;
                 Ui.WhenShown("ManageRFIDCabinetItemsForm", items =>
                 {
                     Ui.WhenShown("ManageRFIDTagsForm", tags =>
@@ -76,6 +77,7 @@ namespace PyxiSim.Tests
                     global.Items[0].Selected = global.Items[2].Selected = true;
                     Click(items, "Add <<");
                     Find<MaskedTextBox>(items, m => m.Name == "maskedTextBoxScanItemInterval").Text = "20";
+                    Find<MaskedTextBox>(items, m => m.Name == "maskedTextBoxScanDelay").Text = "";
                     Click(items, "OK");
                 });
                 try { Find<Button>(cabinet, b => b.Text == "Manage RFID Items").PerformClick(); }
@@ -84,6 +86,7 @@ namespace PyxiSim.Tests
                     RFIDCabinetDevice.GlobalTagIDList.ToArray());
                 Assert.Equal(new ulong[] { 0xFFF, 0xABCDEF123456 }, cabinet.TagList.ToArray());
                 Assert.Equal(20, cabinet.ScanTimings.scanItemInterval);
+                Assert.Equal(startDelay, cabinet.ScanTimings.scanStartDelay);
             });
         }
 
@@ -124,7 +127,9 @@ namespace PyxiSim.Tests
                 cabinet.RemoveTagIDs(new OrderedSet<ulong> { 0x10 });
                 cabinet.AddTagID(0x30);
                 connector.Command("RC", 0x02);
-                events = Scan(connector).Where(e => e.Item1 != ExceptionType.TagScanStartStop).ToArray();
+                events = Scan(connector);
+                Assert.Equal(2, events.Count(e => e.Item1 == ExceptionType.TagScanStartStop));
+                events = events.Where(e => e.Item1 != ExceptionType.TagScanStartStop).ToArray();
                 Assert.Equal(new[] { ExceptionType.TagRemoved, ExceptionType.TagAdded }, events.Select(e => e.Item1).ToArray());
                 Assert.Equal(new[] { TagBytes(0x10), TagBytes(0x30) }, events.Select(e => (byte[])e.Item2[0]).ToArray());
 

@@ -78,6 +78,8 @@ namespace PyxiSim.Tests
             {
                 var bin = Find<ScrubICReturnBinControl>(device, b => true);
                 Func<string, MenuItem> menu = name => (MenuItem)typeof(ScrubICReturnBinControl).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bin);
+                bin.PerformClick();
+                Assert.Empty(connector.Exceptions);
                 connector.Command("BU", 0);
                 Assert.Equal(new byte[] { 0x81, 0, 0 }, (byte[])LastReply(connector)[0]);
                 bin.PerformClick();

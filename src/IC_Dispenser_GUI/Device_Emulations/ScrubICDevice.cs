@@ -140,6 +140,10 @@ namespace TordaNia
             {
                 components.Dispose();
             }
+            if( disposing )
+            {
+                enunciatorsTimer.Dispose();
+            }
             base.Dispose( disposing );
         }
 

@@ -69,6 +69,7 @@ namespace TordaNia
 		{
 			ManageRFIDTagsForm form = new ManageRFIDTagsForm();
 			form.ShowDialog();
+			form.Dispose();
 
 			UpdateGlobalTagListview();
 		}
@@ -118,8 +119,11 @@ namespace TordaNia
 			// Close form
 
 			//update timings here
-			int start_delay = int.Parse(maskedTextBoxScanDelay.Text);
-			int inter_item_delay = int.Parse(maskedTextBoxScanItemInterval.Text);
+			int start_delay, inter_item_delay;
+			if (!int.TryParse(maskedTextBoxScanDelay.Text, out start_delay))
+				start_delay = device.ScanTimings.scanStartDelay;
+			if (!int.TryParse(maskedTextBoxScanItemInterval.Text, out inter_item_delay))
+				inter_item_delay = device.ScanTimings.scanItemInterval;
 			device.ScanTimings.scanStartDelay = start_delay;
 			device.ScanTimings.scanItemInterval = inter_item_delay;
 

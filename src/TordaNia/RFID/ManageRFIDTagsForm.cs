@@ -131,7 +131,7 @@ namespace TordaNia
 			{
 				xmlSerializer.Serialize(stream, RFIDCabinetDevice.GlobalTagIDList);
 			}
-			catch(System.Runtime.Serialization.SerializationException e)
+			catch(InvalidOperationException e)
 			{
 				MessageBox.Show(String.Format("The tag list could not be exported due to the following error: {0}", e.Message));
 			}
