@@ -15,6 +15,13 @@ namespace PyxiSim.Tests
     [Collection("UI")]
     public class DatabaseSyncTests
     {
+        /// <summary>Chooses the sync in the File > New Device Set dialog.</summary>
+        private static void ChooseSync(Form factory, string sync)
+        {
+            var syncs = WorkspaceTests.Find<ComboBox>(factory, c => c.Items.Cast<object>().Any(i => i.ToString() == sync));
+            syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == sync);
+        }
+
         /// <summary>File > New Device Set with the sync chosen and "create devices from application database" ticked.</summary>
         private static DeviceSet NewSetFromDatabase(string sync)
         {
@@ -22,8 +29,7 @@ namespace PyxiSim.Tests
             {
                 Ui.WhenShown("DeviceSetFactory", f =>
                 {
-                    var syncs = WorkspaceTests.Find<ComboBox>(f, c => c.Items.Cast<object>().Any(i => i.ToString() == sync));
-                    syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == sync);
+                    ChooseSync(f, sync);
                     WorkspaceTests.Find<CheckBox>(f, c => c.Text == "Create devices from application database").Checked = true;
                     WorkspaceTests.Click(f, "Create");
                 });
@@ -40,11 +46,10 @@ namespace PyxiSim.Tests
             {
                 Ui.WhenShown("DeviceSetFactory", f =>
                 {
-                    var syncs = WorkspaceTests.Find<ComboBox>(f, c => c.Items.Cast<object>().Any(i => i.ToString() == "Supply"));
                     var settings = WorkspaceTests.Find<Button>(f, b => b.Name == "buttonDBSSettings");
-                    syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == "Supply");
+                    ChooseSync(f, "Supply");
                     withOptions = settings.Enabled;
-                    syncs.SelectedIndex = 0;
+                    ChooseSync(f, "<None>");
                     withNone = settings.Enabled;
                     WorkspaceTests.Click(f, "Cancel");
                 });
@@ -61,8 +66,7 @@ namespace PyxiSim.Tests
             {
                 Ui.WhenShown("DeviceSetFactory", f =>
                 {
-                    var syncs = WorkspaceTests.Find<ComboBox>(f, c => c.Items.Cast<object>().Any(i => i.ToString() == "Supply"));
-                    syncs.SelectedItem = syncs.Items.Cast<object>().First(i => i.ToString() == "Supply");
+                    ChooseSync(f, "Supply");
                     Ui.WhenShown("SupplySyncOptionsForm", o =>
                     {
                         WorkspaceTests.Find<TextBox>(o, t => t.Name == "textBoxRefreshInterval").Text = "";

@@ -14,7 +14,6 @@ namespace TordaNia
     [DeviceAttribute((DeviceDomainFlags.Davinci), 131, "MedCart Tall Aux Door Controller", DeviceBusType.MedCart)]
     public class PyxisStationDevice : DeviceControl
     {
-        private delegate void voidVoidDelegate();
 
 
         private Label labelDoor1;

@@ -235,19 +235,21 @@ namespace TordaNia
         public void DCHPopCubie(byte[] commandMessage)
         {
             ErrorCode ec;
+            byte position1 = commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4];
 
-            ec = moabGridControl.PopCubie( commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4], false);
+            ec = moabGridControl.PopCubie( position1, false);
             Thread.Sleep(1000);
-            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4]) });
+            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(position1) });
             OnStatusChange();
         }
 
         public void DCHPopCubieUnconditional(byte[] commandMessage)
         {
             ErrorCode ec;
+            byte position1 = commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4];
 
-            ec = moabGridControl.PopCubie( commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4], true);
-            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(commandMessage.Length > 5 ? commandMessage[5] : commandMessage[4]) });
+            ec = moabGridControl.PopCubie( position1, true);
+            this.Connector.SendCommandReply(ec, new Object[] { new byte[3], moabGridControl.Status, moabGridControl.GetCubieStatus(position1) });
             OnStatusChange();
         }
 
