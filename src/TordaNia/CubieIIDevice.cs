@@ -513,7 +513,7 @@ namespace TordaNia
             Connector.SendCommandReply(ErrorCode.Success, statusBytes);
         }
 
-        #region ReleaseHoolks
+        #region ReleaseHooks
 
         public void DCHReleaseHooks(Byte[] commandMessage)
         {
@@ -553,7 +553,7 @@ namespace TordaNia
             }
         }
 
-        #endregion ReleaseHoolks
+        #endregion ReleaseHooks
 
         private Byte[] GetModuleStatus()
         {
@@ -771,12 +771,12 @@ namespace TordaNia
             List<DeviceMessages.DeviceInformationDeviceStructure> boardList = new List<DeviceMessages.DeviceInformationDeviceStructure>();
             for (int i = 0; i < 5; ++i)  // in real life we would parameterize this for number of pockets but in test harness we don't have it
             {
-                int position1 = i + (rowNumber - 1) * 5;
+                int position0 = i + (rowNumber - 1) * 5;
 
                 Byte[] cubieData;
-                if (moabGridControl.GetCubieInfo((Byte)(position1 + 1), out cubieData) == ErrorCode.Success)
+                if (moabGridControl.GetCubieInfo((Byte)(position0 + 1), out cubieData) == ErrorCode.Success)
                 {
-                    var cubieSize = (Byte)(statuses[position1] & CubieStatusMask.SizeStatus);
+                    var cubieSize = (Byte)(statuses[position0] & CubieStatusMask.SizeStatus);
                     Byte cubieSizeOffset = GetCubieOffset(cubieSize);
                     DeviceMessages.HWFWVersionInformation hwFwInfo =
                         new DeviceMessages.HWFWVersionInformation(new DeviceMessages.VersionInformation(cubieData[2], cubieData[3]), new DeviceMessages.VersionInformation(cubieData[4], cubieData[5]));
@@ -797,19 +797,19 @@ namespace TordaNia
             Byte[] statuses = moabGridControl.GetAllCubieStatus();
 
             List<DeviceMessages.DeviceInformationDeviceStructure> boardList = new List<DeviceMessages.DeviceInformationDeviceStructure>();
-            int position1 = pocket - 1 + (rowNumber - 1) * 5;
+            int position0 = pocket - 1 + (rowNumber - 1) * 5;
             {
                 Byte[] cubieData;
-                if (moabGridControl.GetCubieInfo((Byte)(position1 + 1), out cubieData) == ErrorCode.Success)
+                if (moabGridControl.GetCubieInfo((Byte)(position0 + 1), out cubieData) == ErrorCode.Success)
                 {
-                    var cubieSize = (Byte)(statuses[position1] & CubieStatusMask.SizeStatus);
+                    var cubieSize = (Byte)(statuses[position0] & CubieStatusMask.SizeStatus);
                     Byte cubieSizeOffset = GetCubieOffset(cubieSize);
                     DeviceMessages.HWFWVersionInformation hwFwInfo =
                         new DeviceMessages.HWFWVersionInformation(new DeviceMessages.VersionInformation(cubieData[2], cubieData[3]), new DeviceMessages.VersionInformation(cubieData[4], cubieData[5]));
 
                     UInt40 deviceId = UInt40.FromByteArray(cubieData, 6);
                     DeviceMessages.DeviceInformationDeviceStructure deviceInfo =
-                       new DeviceMessages.DeviceInformationDeviceStructure(CdmpBusType.Device, deviceId, (UInt16)BusDeviceType.CubieIIPocket, 0, pocket, cubieSize, moabGridControl.GetCubieHeight((Byte)(position1 + 1)), 1, cubieSizeOffset, hwFwInfo, new DeviceMessages.ManufacturerInformation());
+                       new DeviceMessages.DeviceInformationDeviceStructure(CdmpBusType.Device, deviceId, (UInt16)BusDeviceType.CubieIIPocket, 0, pocket, cubieSize, moabGridControl.GetCubieHeight((Byte)(position0 + 1)), 1, cubieSizeOffset, hwFwInfo, new DeviceMessages.ManufacturerInformation());
                     boardList.Add(deviceInfo);
                 }
             }

@@ -420,9 +420,9 @@ namespace TordaNia
             byte lidStatus;
             GetPocketStatusBytes ( drawer , row , out communicationStatus , out lidStatus );
             
-            bool isLidClosed = ( ( lidStatus & ( 1 << ( pocket - 1 ) ) ) != 0 );
+            bool isLidOpen = ( ( lidStatus & ( 1 << ( pocket - 1 ) ) ) != 0 );
 
-            returnBytes.Add ( ( byte ) ( isLidClosed ? 0x10 : 0x00) );
+            returnBytes.Add ( ( byte ) ( isLidOpen ? 0x10 : 0x00) );
             returnBytes.Add ( ( byte ) 0x00 ); // Slc002049
             returnBytes.Add ( ( byte ) 0x00 ); // Slc002049
             return returnBytes.ToArray ( );

@@ -1046,11 +1046,11 @@
                               (ushort)ec,
                               muscleWireTimingMessage.GetBytes());
 
-        var dutchMessage = new PocketLatchClosedAfterLidOpenedMessageArgs(DrawerNumber, rowNumber, pocketNumber,
+        var latchClosedMessage = new PocketLatchClosedAfterLidOpenedMessageArgs(DrawerNumber, rowNumber, pocketNumber,
                                                                           0, 277, 324, 1167,
                                                                           0, 1290);
 
-        Connector.SendException(ParentDeviceID, ExceptionType.LatchClosedAfterLidOpened, dutchMessage.GetBytes());
+        Connector.SendException(ParentDeviceID, ExceptionType.LatchClosedAfterLidOpened, latchClosedMessage.GetBytes());
 
         OnStatusChange();
       }

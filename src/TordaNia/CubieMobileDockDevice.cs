@@ -1211,8 +1211,8 @@ namespace TordaNia
             byte lidStatus;
             GetPocketStatusBytes(row, out communicationStatus, out lidStatus);
 
-            bool lidClosed = (lidStatus & (0x1 << (pocket - 1))) != 0;
-            value.Add((byte)(lidClosed ? 0x10 : 0));
+            bool lidOpen = (lidStatus & (0x1 << (pocket - 1))) != 0;
+            value.Add((byte)(lidOpen ? 0x10 : 0));
 
             value.Add(0); // Cubie open status
             value.Add(0); // Pop Cubie failure information
@@ -1312,14 +1312,14 @@ namespace TordaNia
             List<DeviceInformationDeviceStructure> rowConfigurations = new List<DeviceInformationDeviceStructure>();
             for (int i = 0; i < NumPocketsPerRow; ++i)
             {
-                int pos1 = (i + ((rowNumber - 1) * NumPocketsPerRow));
+                int pos0 = (i + ((rowNumber - 1) * NumPocketsPerRow));
 
                 byte[] cubieInfo = null;
-                ErrorCode ec = this.moabGridControl.GetCubieInfo((byte)(pos1 + 1), out cubieInfo);
+                ErrorCode ec = this.moabGridControl.GetCubieInfo((byte)(pos0 + 1), out cubieInfo);
 
                 if (ec == ErrorCode.Success)
                 {
-                    byte cubieSize = (byte)(data[pos1] & 0x0f);
+                    byte cubieSize = (byte)(data[pos0] & 0x0f);
                     byte memOffset = this.GetCubieOffset(cubieSize);
 
                     HWFWVersionInformation hwFWVer = new HWFWVersionInformation(
@@ -1336,7 +1336,7 @@ namespace TordaNia
                             busDepth: 0,
                             routingIndex: (byte)(i + 1),
                             pocketCount: cubieSize,
-                            configuredPocketCount: this.moabGridControl.GetCubieHeight((byte)(pos1 + 1)),
+                            configuredPocketCount: this.moabGridControl.GetCubieHeight((byte)(pos0 + 1)),
                             configPhase: 1,
                             cubieMemoryOffset: memOffset,
                             hwFWVersion: hwFWVer,
@@ -1363,14 +1363,14 @@ namespace TordaNia
             
             List<DeviceInformationDeviceStructure> rowConfigurations = new List<DeviceInformationDeviceStructure>();
 
-            int pos1 = (pocket - 1) + ((rowNumber - 1) * NumPocketsPerRow);
+            int pos0 = (pocket - 1) + ((rowNumber - 1) * NumPocketsPerRow);
 
             byte[] cubieInfo = null;
-            ErrorCode ec = this.moabGridControl.GetCubieInfo((byte)(pos1 + 1), out cubieInfo);
+            ErrorCode ec = this.moabGridControl.GetCubieInfo((byte)(pos0 + 1), out cubieInfo);
 
             if (ec == ErrorCode.Success)
             {
-                byte cubieSize = (byte)(data[pos1] & 0x0f);
+                byte cubieSize = (byte)(data[pos0] & 0x0f);
                 byte memOffset = this.GetCubieOffset(cubieSize);
 
                 HWFWVersionInformation hwFWVer = new HWFWVersionInformation(
@@ -1633,10 +1633,10 @@ namespace TordaNia
             byte pocket = commandMessage[3];
             ushort offset = BitConverter.ToUInt16(commandMessage, 4);
             byte valueLength = commandMessage[6];
-            int i = commandMessage.Length - 7;
+            int dataCount = commandMessage.Length - 7;
 
             if (row < 1 || row > _rowDeviceIDs.Length || pocket < 1 || pocket > NumPocketsPerRow ||
-                (i != valueLength))
+                (dataCount != valueLength))
             {
                 ec = ErrorCode.IllegalValue;
             }

@@ -595,15 +595,15 @@ namespace TordaNia
             List<IList<byte>> list = new List<IList<byte>>();
             foreach (IList<byte> family in this._allowedWidths)
             {
-                List<byte> classic = new List<byte>();
+                List<byte> fittingWidths = new List<byte>();
                 foreach (byte width in family)
                 {
                     if (width > openPositions)
                         break;
 
-                    classic.Add(width);
+                    fittingWidths.Add(width);
                 }
-                list.Add(classic);
+                list.Add(fittingWidths);
             }
 
             return (list);
@@ -1072,9 +1072,8 @@ namespace TordaNia
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            int temp = this.MouseEventCell(new Point(e.X, e.Y));
-            int dragFrom = temp;
-            if (temp != -1 && cells[dragFrom].Occupied)
+            int dragFrom = this.MouseEventCell(new Point(e.X, e.Y));
+            if (dragFrom != -1 && cells[dragFrom].Occupied)
                 this.dragStartPosition = dragFrom;
         }
 
