@@ -21,43 +21,43 @@ namespace TordaNia
     public class MoabGridControl : UserControl
     {
         // MoabGridControl
-        private MoabCell[] cells; // d of cubies
-        private int openPosition; // d of open position of door
-        private TrackBar trackBarOpen;  // d of track bar that opens and closes the door
-        private byte rows = 5;        // d of number of rows
-        private byte columns = 6;     // d of number of columns
-        private Bitmap[] bitmapCubies; // d of cubie representations
-        private int dragStartPosition = -1; // d of drag start position index (mouse move)
-        private int dragPosition = -1;     // d of drag position index (dragover)
+        private MoabCell[] cells; // cubies
+        private int openPosition; // open position of door
+        private TrackBar trackBarOpen;  // track bar that opens and closes the door
+        private byte rows = 5;        // number of rows
+        private byte columns = 6;     // number of columns
+        private Bitmap[] bitmapCubies; // cubie representations
+        private int dragStartPosition = -1; // drag start position index (mouse move)
+        private int dragPosition = -1;     // drag position index (dragover)
         private int notifyPosition = -1;
         private Cubie moveCubie;
         private Cubie dragCubie;
         private int dragButton;
         private byte dragSize;
-        private string dropFile = string.Empty; // d of media file being dropped (mouse move)
-        private readonly ContextMenu cellMenu; // d of context menu on unoccupied cells
-        private readonly ContextMenu cubieMenu; // d of context menu on occupied cells
-        private readonly ContextMenu dropMenu; // d of context menu shown on a right-button drop
-        private readonly MenuItem menuItemPaste; // d of command to paste cubie
-        private readonly MenuItem menuItemCopy;  // d of command to copy cubie
-        private readonly MenuItem menuItemInsert; // d of insert cubie
-        private readonly MenuItem menuItemCloseCubie; // d of close cubie
-        private readonly MenuItem menuItemDelete; // d of delete cubie
-        private readonly MenuItem menuItemForceOpen; // d of force cubie open
-        private readonly MenuItem menuItemForceRelease; // d of force cubie release
+        private string dropFile = string.Empty; // media file being dropped (mouse move)
+        private readonly ContextMenu cellMenu; // context menu on unoccupied cells
+        private readonly ContextMenu cubieMenu; // context menu on occupied cells
+        private readonly ContextMenu dropMenu; // context menu shown on a right-button drop
+        private readonly MenuItem menuItemPaste; // command to paste cubie
+        private readonly MenuItem menuItemCopy;  // command to copy cubie
+        private readonly MenuItem menuItemInsert; // insert cubie
+        private readonly MenuItem menuItemCloseCubie; // close cubie
+        private readonly MenuItem menuItemDelete; // delete cubie
+        private readonly MenuItem menuItemForceOpen; // force cubie open
+        private readonly MenuItem menuItemForceRelease; // force cubie release
         private readonly ColorMap ReleasedColorMap;
         private readonly ColorMap FailedColorMap;
-        private PocketType _pocketType = PocketType.Legacy; // d of cubie type
-        private IList<IList<byte>> _allowedWidths = new List<IList<byte>> { new List<byte> { 1, 2, 3 }, new List<byte> { 1, 2, 3, 5 } }; // d of allows cubie widths for the pocket type
-        private byte[] _allowedHeights = { 1 };   // d of allowed cubie heights for the pocket type
-        private bool drawOpenPositionShade = true;  // d of whether door has opened
-        private int _selection = -1;          // d of current selected cell
+        private PocketType _pocketType = PocketType.Legacy; // cubie type
+        private IList<IList<byte>> _allowedWidths = new List<IList<byte>> { new List<byte> { 1, 2, 3 }, new List<byte> { 1, 2, 3, 5 } }; // allowed cubie widths for the pocket type
+        private byte[] _allowedHeights = { 1 };   // allowed cubie heights for the pocket type
+        private bool drawOpenPositionShade = true;  // whether door has opened
+        private int _selection = -1;          // current selected cell
         private byte deviceOpenPosition;
-        private readonly byte[] CubieHardwareVersion = new byte[] { 2, 1 };  // d of cubie hardware version
-        private readonly int FullHeightCubieDepthInQuarterInches = 18;     // d of full height cubie depth
-        private readonly int FaciaDepthInQuarterInches = 4;     // d of cubie facia depth
-        private readonly ToolTip toolTipGrid;  // d of tooltip for the grid control
-        private bool bDropMenuUsed = false;      // d of whether the drop menu has been used
+        private readonly byte[] CubieHardwareVersion = new byte[] { 2, 1 };  // cubie hardware version
+        private readonly int FullHeightCubieDepthInQuarterInches = 18;     // full height cubie depth
+        private readonly int FaciaDepthInQuarterInches = 4;     // cubie facia depth
+        private readonly ToolTip toolTipGrid;  // tooltip for the grid control
+        private bool bDropMenuUsed = false;      // whether the drop menu has been used
 
         /// <summary>
         /// Constructor. Sets up back color, appearance of grid, grid cells, bitmaps, and context menus.
@@ -260,7 +260,7 @@ namespace TordaNia
             get { return this.openPositionRange; }
             set { this.openPositionRange = value; }
         }
-        private byte openPositionRange = 85; // d of grid's open position range
+        private byte openPositionRange = 85; // grid's open position range
 
         /// <summary>
         /// Default size of cubies.
