@@ -1,5 +1,4 @@
 using System;
-using TordaNia;
 
 
 namespace TordaNia

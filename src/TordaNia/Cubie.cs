@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using BraraZo.Dispensing.DeviceManagement.DeviceCommunication;
-using TordaNia;
 
 
 namespace TordaNia

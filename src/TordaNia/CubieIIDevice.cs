@@ -316,7 +316,7 @@ namespace TordaNia
 
             if (forCommand)
             {
-                Connector.SendCommandReply(ec, moabGridControl.Status, (Byte)moabGridControl.ComputeOpenPosition());
+                Connector.SendCommandReply(ec, moabGridControl.Status, moabGridControl.ComputeOpenPosition());
             }
         }
 
@@ -564,7 +564,7 @@ namespace TordaNia
         {
             List<Byte> status = new List<Byte>()
             {
-                ((byte)moabGridControl.ComputeOpenPosition())
+                moabGridControl.ComputeOpenPosition()
             
             };
 

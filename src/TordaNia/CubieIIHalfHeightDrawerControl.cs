@@ -160,7 +160,7 @@
 
       DeviceTypes DeviceTypeAsEnum
       {
-         get { return (DeviceTypes)(ushort)ParentDeviceType; }
+         get { return (DeviceTypes)ParentDeviceType; }
       }
 
       private void EditSerialNumbers_Clicked(object sender, EventArgs args)

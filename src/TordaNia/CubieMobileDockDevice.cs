@@ -312,8 +312,8 @@ namespace TordaNia
             for (int row = 0; row < _rowDeviceIDs.Length; row++)
             {
                 _rowDeviceIDs[row] = SerialNumberManager.GetNextAvailableSerialNumber(
-                    (UInt40)DeviceID,
-                    (UInt40)uint.MaxValue,
+                    DeviceID,
+                    uint.MaxValue,
                     true);
             }
         }
@@ -1263,7 +1263,7 @@ namespace TordaNia
             DeviceInformationDeviceStructure mobileDockInfo =
                 new DeviceInformationDeviceStructure(
                     CdmpBusType.MobileDock,
-                    (UInt40)this.DeviceID,
+                    this.DeviceID,
                     firmwareID: 278,
                     busDepth: 0,
                     routingIndex: 0,

@@ -1314,7 +1314,7 @@ namespace TordaNia
         ///</summary>
         public void SaveState(SerializationInfo info)
         {
-            info.AddValue("Cells", (object)this.cells);
+            info.AddValue("Cells", this.cells);
         }
 
         /// <summary>
