@@ -35,11 +35,11 @@ namespace TordaNia
             : base ( DeviceID, attr )
         {
             CommonInit ( );
-            cubieIIHalfHeightDrawerControl1.DeviceID = SerialNumberManager.GetNextAvailableSerialNumber ( ( UInt40 ) 0ul, ( UInt40 ) 0xFFFFFFFFFFul, true );
+            cubieIIHalfHeightDrawerControl1.DeviceID = SerialNumberManager.GetNextAvailableSerialNumber ( 0, UInt40.MaxValue, true );
             cubieIIHalfHeightDrawerControl1.ParentDeviceID = DeviceID;
             cubieIIHalfHeightDrawerControl1.ParentDeviceType = attr.DeviceType;
 
-            cubieIIHalfHeightDrawerControl2.DeviceID = SerialNumberManager.GetNextAvailableSerialNumber ( ( UInt40 ) 0ul, ( UInt40 ) 0xFFFFFFFFFFul, true );
+            cubieIIHalfHeightDrawerControl2.DeviceID = SerialNumberManager.GetNextAvailableSerialNumber ( 0, UInt40.MaxValue, true );
             cubieIIHalfHeightDrawerControl2.ParentDeviceID = DeviceID;
             cubieIIHalfHeightDrawerControl2.ParentDeviceType = attr.DeviceType;
 
@@ -401,11 +401,11 @@ namespace TordaNia
             for ( int pocket = 0 ; pocket < NumPocketsPerRow ; pocket++ )
             {
                 int index = pocket + ( row - 1 ) * NumPocketsPerRow;
-                if ( ( statuses[ index ] & ( byte ) 0x80 ) != 0 )
+                if ( ( statuses[ index ] & CubieStatusMask.CommunicationStatus ) != 0 )
                 {
                     communicationStatus |= ( byte ) ( 0x01 << pocket );
                 }
-                if ( ( statuses[ index ] & ( byte ) 0x10 ) != 0 )
+                if ( ( statuses[ index ] & CubieStatusMask.LidStatus ) != 0 )
                 {
                     lidStatus |= ( byte ) ( 0x01 << pocket );
                 }
@@ -422,7 +422,7 @@ namespace TordaNia
             
             bool isLidOpen = ( ( lidStatus & ( 1 << ( pocket - 1 ) ) ) != 0 );
 
-            returnBytes.Add ( ( byte ) ( isLidOpen ? 0x10 : 0x00) );
+            returnBytes.Add ( ( byte ) ( isLidOpen ? CubieStatusMask.LidStatus : 0x00) );
             returnBytes.Add ( ( byte ) 0x00 ); // Slc002049
             returnBytes.Add ( ( byte ) 0x00 ); // Slc002049
             return returnBytes.ToArray ( );
@@ -589,7 +589,7 @@ namespace TordaNia
                 var result = drawerControl.MoabGridControl.GetCubieInfo ( ( byte ) ( cubieIndex + 1 ), out cubieDeviceInfo );
                 if ( result == 0 )
                 {
-                    byte cubieSize = ( byte ) ( cubieStatuses[ cubieIndex ] & 0x0F );
+                    byte cubieSize = ( byte ) ( cubieStatuses[ cubieIndex ] & CubieStatusMask.SizeStatus );
                     byte cubieOffset = GetCubieOffset ( cubieSize );
 
                     HWFWVersionInformation versions = new HWFWVersionInformation (
@@ -627,7 +627,7 @@ namespace TordaNia
             var result = drawerControl.MoabGridControl.GetCubieInfo ( ( byte ) ( cubieIndex + 1 ), out cubieDeviceInfo );
             if ( result == 0 )
             {
-                byte cubieSize = ( byte ) ( cubieStatuses[ cubieIndex ] & 0x0F );
+                byte cubieSize = ( byte ) ( cubieStatuses[ cubieIndex ] & CubieStatusMask.SizeStatus );
                 byte cubieOffset = GetCubieOffset ( cubieSize );
 
                 HWFWVersionInformation versions = new HWFWVersionInformation (

@@ -124,10 +124,10 @@
          CommonInit();
          failureConditions.Changed += new FailureConditionsChangedHandler(FailureConditionsChanged);
 
-         DeviceID = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID, 0xFFFFFFFF, true);
+         DeviceID = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID, UInt32.MaxValue, true);
          for (int i = 0; i < NumRows; i++)
          {
-            _rowDeviceIDs[i] = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID, 0xFFFFFFFF, true);
+            _rowDeviceIDs[i] = SerialNumberManager.GetNextAvailableSerialNumber(DeviceID, UInt32.MaxValue, true);
          }
       }
 
@@ -642,10 +642,10 @@
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
          byte file = commandMessage[5];
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow))
             ec = ErrorCode.IllegalValue;
 
-         int position = pocket + (row - 1)*6;
+         int position = pocket + (row - 1)*NumPocketsPerRow;
          byte[] data = null;
          if (ec == 0)
             ec = moabGridControl.ReadFile(position, file, out data);
@@ -701,10 +701,10 @@
             return;
          }
 
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow))
             ec = ErrorCode.IllegalValue;
 
-         int position = pocket + (row - 1)*6;
+         int position = pocket + (row - 1)*NumPocketsPerRow;
          var data = new byte[byteCount];
          Array.Copy(commandMessage, 11, data, 0, byteCount);
 
@@ -728,10 +728,10 @@
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
          byte file = commandMessage[5];
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow))
             ec = ErrorCode.IllegalValue;
 
-         int position = pocket + (row - 1)*6;
+         int position = pocket + (row - 1)*NumPocketsPerRow;
 
          if (ec == 0)
             ec = moabGridControl.DeleteFile(position, file);
@@ -752,10 +752,10 @@
          byte drawer = commandMessage[2];
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow))
             ec = ErrorCode.IllegalValue;
 
-         int position = pocket + (row - 1)*6;
+         int position = pocket + (row - 1)*NumPocketsPerRow;
 
          if (ec == 0)
          {
@@ -788,9 +788,9 @@
          byte row = commandMessage[3];
          byte pocket = commandMessage[4];
          byte file = commandMessage[5];
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow))
             ec = ErrorCode.IllegalValue;
-         int position = pocket + (row - 1)*6;
+         int position = pocket + (row - 1)*NumPocketsPerRow;
 
          if (ec == 0)
          {
@@ -889,9 +889,9 @@
             // Simulate the muscle wire time for two wires...
             System.Threading.Thread.Sleep(1000);
 
-            ErrorCode ec = moabGridControl.PopCubie(pocket1 + (row-1)*6,  true);
+            ErrorCode ec = moabGridControl.PopCubie(pocket1 + (row-1)*NumPocketsPerRow,  true);
             if (ec == 0 && pocket2 != 0)
-               ec = moabGridControl.PopCubie(pocket2 + (row-1)*6, true);
+               ec = moabGridControl.PopCubie(pocket2 + (row-1)*NumPocketsPerRow, true);
 
             Connector.SendException(ParentDeviceID, ExceptionType.CommandCompleted, (ushort)ec);
          }
@@ -940,7 +940,7 @@
          bytes.Add((byte)0);
          bytes.Add((byte)0);
 
-         for (int i = 0; i < 6; i++)
+         for (int i = 0; i < NumPocketsPerRow; i++)
          {
             bytes.AddRange(GetPocketStatus(drawer, row, (byte)(i+1)));
          }
@@ -952,13 +952,13 @@
       {
          communicationStatus = lidStatus = 0;
          var statuses = moabGridControl.GetAllCubieStatus();
-         for (int i = 0; i < 6; i++)
+         for (int i = 0; i < NumPocketsPerRow; i++)
          {
-            int position = i + (row - 1)*6;
-            if ((statuses[position] & 0x80) != 0) // Communicating
+            int position = i + (row - 1)*NumPocketsPerRow;
+            if ((statuses[position] & CubieStatusMask.CommunicationStatus) != 0) // Communicating
                communicationStatus |= (byte)(1 << i);
 
-            if ((statuses[position] & 0x10) != 0) // Opened
+            if ((statuses[position] & CubieStatusMask.LidStatus) != 0) // Opened
                lidStatus |= (byte)(1 << i);
          }
       }
@@ -971,7 +971,7 @@
          GetPocketStatusBytes(row, out communicationStatus, out lidStatus);
 
          bool opened = (lidStatus & ((int) 1 << (pocket - 1))) != 0;
-         bytes.Add((byte) (opened ? 0x10 : 0x00));
+         bytes.Add((byte) (opened ? CubieStatusMask.LidStatus : 0x00));
          bytes.Add((byte)0);
          bytes.Add((byte)0);
 
@@ -1020,12 +1020,12 @@
         byte pocketNumber = commandMessage[4];
         bool SpringOff = Convert.ToBoolean(commandMessage[5]);
 
-        if ((drawerNumber != this.DrawerNumber) || (rowNumber == 0) || (rowNumber > NumRows) || (pocketNumber == 0) || (pocketNumber > 6))
+        if ((drawerNumber != this.DrawerNumber) || (rowNumber == 0) || (rowNumber > NumRows) || (pocketNumber == 0) || (pocketNumber > NumPocketsPerRow))
         {
           Connector.SendCommandReply(ErrorCode.IllegalValue);
           return;
         }
-        int position = pocketNumber + (rowNumber - 1) * 6;
+        int position = pocketNumber + (rowNumber - 1) * NumPocketsPerRow;
 
         ErrorCode ec;
         if ((ec = moabGridControl.CanPopCubieLid(position, SpringOff)) != ErrorCode.Success)
@@ -1080,13 +1080,13 @@
           byte row = commandMessage[3];
           byte pocket = commandMessage[4];
 
-          if (drawer != DrawerNumber || row == 0 || row > NumRows || pocket == 0 || pocket > 6)
+          if (drawer != DrawerNumber || row == 0 || row > NumRows || pocket == 0 || pocket > NumPocketsPerRow)
           {
               Connector.SendCommandReply(ErrorCode.IllegalValue);
               return;
           }
 
-          int position = pocket + (row - 1) * 6;
+          int position = pocket + (row - 1) * NumPocketsPerRow;
 
           Connector.SendCommandReply(ErrorCode.CommandInProgress);
         
@@ -1126,16 +1126,15 @@
          UInt16 offset = BitConverter.ToUInt16(commandMessage, 5);
          UInt16 count = BitConverter.ToUInt16(commandMessage, 7);
 
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow))
             ec = ErrorCode.IllegalValue;
-         position = pocket + (row - 1)*6;
-         const byte Cubieinserted = 0x80;
-         if ((moabGridControl.GetCubieStatus(position) & Cubieinserted) == 0)
+         position = pocket + (row - 1)*NumPocketsPerRow;
+         if ((moabGridControl.GetCubieStatus(position) & CubieStatusMask.CommunicationStatus) == 0)
          {
             ec = ErrorCode.CubieCommError;
          }
 
-         if ((offset >= 2048) || ((offset + count) > 2048)) // Cubie I Memory is 2048 bytes in size.
+         if ((offset >= NVMContainer.MemorySize) || ((offset + count) > NVMContainer.MemorySize)) // Cubie I Memory is 2048 bytes in size.
             ec = ErrorCode.IllegalValue;
 
          Connector.SendCommandReply(ec);
@@ -1181,17 +1180,16 @@
          byte count = commandMessage[7];
          int recieved = commandMessage.Length - 8;
 
-         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > 6) || (recieved != count))
+         if ((drawer != DrawerNumber) || (row < 1) || (row > NumRows) || (pocket < 1) || (pocket > NumPocketsPerRow) || (recieved != count))
             ec = ErrorCode.IllegalValue;
 
-         position = pocket + (row - 1)*6;
-         const byte Cubieinserted = 0x80;
-         if ((moabGridControl.GetCubieStatus(position) & Cubieinserted) == 0)
+         position = pocket + (row - 1)*NumPocketsPerRow;
+         if ((moabGridControl.GetCubieStatus(position) & CubieStatusMask.CommunicationStatus) == 0)
          {
             ec = ErrorCode.CubieCommError;
          }
 
-         if ((offset >= 2048) || ((offset + count) > 2048)) // Cubie I Memory is 2048 bytes in size.
+         if ((offset >= NVMContainer.MemorySize) || ((offset + count) > NVMContainer.MemorySize)) // Cubie I Memory is 2048 bytes in size.
             ec = ErrorCode.IllegalValue;
 
          if (ec == 0)

@@ -129,17 +129,17 @@ namespace TordaNia
         /// <summary>
         /// Simulated pocket leds
         /// </summary>
-        private PictureBox[] _leds = new PictureBox[6];
+        private PictureBox[] _leds = new PictureBox[NumPocketsPerRow];
 
         /// <summary>
         /// Current color of each pocket led
         /// </summary>
-        private readonly MobileDockLEDColor[] _ledColor = new MobileDockLEDColor[6];
+        private readonly MobileDockLEDColor[] _ledColor = new MobileDockLEDColor[NumPocketsPerRow];
 
         /// <summary>
         /// Blink state of each pocket led
         /// </summary>
-        private readonly bool[] _ledBlink = new bool[6];
+        private readonly bool[] _ledBlink = new bool[NumPocketsPerRow];
 
         /// <summary>
         /// Timer driving the led blinking
@@ -1164,7 +1164,7 @@ namespace TordaNia
             value.Add(0); // Row pocket open status
 
             // append status info for the six pockets
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < NumPocketsPerRow; i++)
             {
                 value.AddRange(GetPocketStatus(row, (byte)(i + 1)));
             }
@@ -1182,15 +1182,15 @@ namespace TordaNia
         {
             communicationStatus = lidStatus = 0;
             var data = moabGridControl.GetAllCubieStatus();
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < NumPocketsPerRow; i++)
             {
                 var pos = i + (row - 1) * NumPocketsPerRow;
-                if ((data[pos] & 0x80) != 0)
+                if ((data[pos] & CubieStatusMask.CommunicationStatus) != 0)
                 {
                     communicationStatus |= (byte)(0x1 << i);
                 }
 
-                if ((data[pos] & 0x10) != 0)
+                if ((data[pos] & CubieStatusMask.LidStatus) != 0)
                 {
                     lidStatus |= (byte)(0x1 << i);
                 }
@@ -1212,7 +1212,7 @@ namespace TordaNia
             GetPocketStatusBytes(row, out communicationStatus, out lidStatus);
 
             bool lidOpen = (lidStatus & (0x1 << (pocket - 1))) != 0;
-            value.Add((byte)(lidOpen ? 0x10 : 0));
+            value.Add((byte)(lidOpen ? CubieStatusMask.LidStatus : 0));
 
             value.Add(0); // Cubie open status
             value.Add(0); // Pop Cubie failure information
@@ -1319,7 +1319,7 @@ namespace TordaNia
 
                 if (ec == ErrorCode.Success)
                 {
-                    byte cubieSize = (byte)(data[pos0] & 0x0f);
+                    byte cubieSize = (byte)(data[pos0] & CubieStatusMask.SizeStatus);
                     byte memOffset = this.GetCubieOffset(cubieSize);
 
                     HWFWVersionInformation hwFWVer = new HWFWVersionInformation(
@@ -1370,7 +1370,7 @@ namespace TordaNia
 
             if (ec == ErrorCode.Success)
             {
-                byte cubieSize = (byte)(data[pos0] & 0x0f);
+                byte cubieSize = (byte)(data[pos0] & CubieStatusMask.SizeStatus);
                 byte memOffset = this.GetCubieOffset(cubieSize);
 
                 HWFWVersionInformation hwFWVer = new HWFWVersionInformation(
@@ -1567,13 +1567,13 @@ namespace TordaNia
             pos1 = pocket + (row - 1) * NumPocketsPerRow;
 
             // Return cubie comm error if the Cubie is not plugged into the selected position
-            if ((moabGridControl.GetCubieStatus(pos1) & 0x80) == 0)
+            if ((moabGridControl.GetCubieStatus(pos1) & CubieStatusMask.CommunicationStatus) == 0)
             {
                 ec = ErrorCode.CubieCommError;
             }
 
-            if (offset >= 2048 ||
-                (offset + count > 2048))
+            if (offset >= NVMContainer.MemorySize ||
+                (offset + count > NVMContainer.MemorySize))
             {
                 ec = ErrorCode.IllegalValue;
             }
@@ -1644,13 +1644,13 @@ namespace TordaNia
             pos1 = pocket + (row - 1) * NumPocketsPerRow;
 
             // Return cubie comm error if the Cubie is not plugged into the selected position
-            if ((moabGridControl.GetCubieStatus(pos1) & 0x80) == 0)
+            if ((moabGridControl.GetCubieStatus(pos1) & CubieStatusMask.CommunicationStatus) == 0)
             {
                 ec = ErrorCode.CubieCommError;
             }
 
-            if (offset >= 2048 ||
-                (offset + valueLength > 2048))
+            if (offset >= NVMContainer.MemorySize ||
+                (offset + valueLength > NVMContainer.MemorySize))
             {
                 ec = ErrorCode.IllegalValue;
             }

@@ -354,7 +354,7 @@ namespace TordaNia
             if (d != null && d.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] sa = (string[])d.GetData(DataFormats.FileDrop);
-                if (Path.GetExtension(sa[0]) == ".vqb")
+                if (Path.GetExtension(sa[0]) == Cubie.Extension)
                 {
                     Cubie cubie = new Cubie();
                     if (cubie.FromFile(sa[0]) && !this.cells[this.Selection].Occupied && this.CanDropOrPasteCubie(this.Selection, cubie, this.moveCubie))
@@ -380,7 +380,7 @@ namespace TordaNia
             if (d != null && d.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] sa = (string[])d.GetData(DataFormats.FileDrop);
-                if (Path.GetExtension(sa[0]) == ".vqb")
+                if (Path.GetExtension(sa[0]) == Cubie.Extension)
                 {
                     Cubie cubie = new Cubie();
                     if (cubie.FromFile(sa[0]))
@@ -1119,7 +1119,7 @@ namespace TordaNia
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 string[] saPasteList = (string[])e.Data.GetData(DataFormats.FileDrop);
-                if (Path.GetExtension(saPasteList[0]) == ".vqb")
+                if (Path.GetExtension(saPasteList[0]) == Cubie.Extension)
                 {
                     int dragTo = this.MouseEventCell(this.PointToClient(new Point(e.X, e.Y)));
                     if (dragTo != -1)
@@ -1450,8 +1450,8 @@ namespace TordaNia
                 if ((this.grid.cells[this.LeftMostPosition].CellState & CellState.LatchedAndComm) != 0)
                 {
                     status = this.Cubie.Width;
-                    status |= 0x80; // Set the status flag.
-                    if (this.Cubie.Open) status |= 0x10;
+                    status |= CubieStatusMask.CommunicationStatus; // Set the status flag.
+                    if (this.Cubie.Open) status |= CubieStatusMask.LidStatus;
                 }
                 if (statusArray != null) statusArray[position0] = status;
                 return status;
