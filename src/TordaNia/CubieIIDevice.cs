@@ -631,7 +631,7 @@ namespace TordaNia
             GetPocketStatusBytes(row, out communicationStatus, out lidStatus);
 
             Boolean isLidOpen = ((lidStatus & (1 << (pocket - 1))) != 0);
-            retval.Add((isLidOpen) ? (Byte)(CubieStatusMask.LidStatus) : (Byte)(0));
+            retval.Add((isLidOpen) ? CubieStatusMask.LidStatus : (Byte)(0));
             retval.Add(0); // communication error
             retval.Add(0); // no target
 

@@ -47,8 +47,8 @@ namespace TordaNia
             this._deviceID = deviceID;
             this._deviceConnector = deviceConnector;
 
-            UInt32 basePageStart = BasePageIndex * (UInt32)ModuleControllerBootLoader.BytesPerPage;
-            UInt32 lastPageStart = BaseConfigPageIndex * (UInt32)ModuleControllerBootLoader.BytesPerPage;
+            UInt32 basePageStart = BasePageIndex * BytesPerPage;
+            UInt32 lastPageStart = BaseConfigPageIndex * BytesPerPage;
             _maxApplicationBytes = lastPageStart - basePageStart - SizeOfAppImageInfoBlockType;
         }
 
