@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing.Design;
 using System.ComponentModel.Design;
 using System.ComponentModel;
-using TordaNiaLib;
 using System.Xml.Serialization;
 
 namespace TordaNia

@@ -1,5 +1,4 @@
 using System;
-using TordaNiaLib;
 
 namespace TordaNia
 {

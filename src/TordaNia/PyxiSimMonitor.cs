@@ -1,12 +1,5 @@
 using System;
-using System.Linq;
-using System.Xml.XPath;
 using System.Collections;
-using System.Net.Sockets;
-using System.Windows.Forms;
-using BraraZo.Dispensing.DeviceManagement;
-using BraraZo.Dispensing.DeviceManagement.Utilities;
-using System.Xml.Serialization;
 
 namespace TordaNia {
     /// <summary>
