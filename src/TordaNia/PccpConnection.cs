@@ -63,8 +63,8 @@ namespace TordaNia
 
 		public static UInt40 GetRandomSerialNumber(bool allocate = false)
 		{
-			uint range = (uint)(new Random()).Next();
-			return SerialNumberManager.GetNextAvailableSerialNumber((UInt40)(0xff00000000 + range), (UInt40)0xffffffffff, allocate);
+			uint randomOffset = (uint)(new Random()).Next();
+			return SerialNumberManager.GetNextAvailableSerialNumber((UInt40)(0xff00000000 + randomOffset), UInt40.MaxValue, allocate);
 		}
 		#endregion
 
@@ -83,7 +83,7 @@ namespace TordaNia
 
 		#endregion
 
-        #region SerializationInfo
+        #region Status files
         static readonly string CcStatusFilename = Path.Combine(PyxiSimForm.UserFilePath, "CabinetControllerStatus.xml");
         static readonly string PssStatusFilename = Path.Combine(PyxiSimForm.UserFilePath, "PowerSubsystemStatus.xml");
         static readonly string MibStatusFilename = Path.Combine(PyxiSimForm.UserFilePath, "MainInterfaceBoardStatus.xml");
@@ -110,7 +110,7 @@ namespace TordaNia
 			settings.Port = (int)info.GetValue("Port", typeof(int));
 			try
 			{
-				CabinetControllerSerialNumber = (UInt40)(ulong)info.GetValue("SerialNumber", typeof(ulong));
+				CabinetControllerSerialNumber = (ulong)info.GetValue("SerialNumber", typeof(ulong));
 				settings.CabinetEmulationType = (CabinetEmulationType)info.GetValue("CabinetEmulationType", typeof(CabinetEmulationType));
 			}
 			catch (SerializationException)
@@ -322,10 +322,10 @@ namespace TordaNia
 			DeviceReplyCode response = DeviceReplyCode.InvalidCommand;
 			DeviceControl.LegacyBootMode = false;
 
-			if(commandArgs != null && commandArgs.Length == 2)
+			if(commandArgs != null && commandArgs.Length == EnableLegacyFlashModeCommandLength)
 			{
 				response = DeviceReplyCode.InvalidCommandBaudEnable;
-				if(commandArgs[1] == DisableLegacyFlashMode || commandArgs[1] == EnableLegacyFlashMode)
+				if(commandArgs[EnableLegacyFlashModeCommandControlByteOffset] == DisableLegacyFlashMode || commandArgs[EnableLegacyFlashModeCommandControlByteOffset] == EnableLegacyFlashMode)
 				{
 					response = DeviceReplyCode.Ok;
 				}
@@ -474,9 +474,7 @@ namespace TordaNia
 
 		private DeviceReplyMessage GetCabinetControllerStatus()
 		{
-			CabinetControllerStatusReplyArgs arg = null;
-
-		    arg = ReadXmlStatusFile<CabinetControllerStatusReplyArgs>(CcStatusFilename);
+			CabinetControllerStatusReplyArgs arg = ReadXmlStatusFile<CabinetControllerStatusReplyArgs>(CcStatusFilename);
 
 		    if (arg == null)
 		    {
@@ -484,8 +482,7 @@ namespace TordaNia
                     new CabinetControllerStatusReplyArgs(CabinetControllerStatusReplyArgs.CurrentVersion);
 		    }
 
-			var ccStatus = new DeviceReplyMessage(arg);
-			return ccStatus;
+			return new DeviceReplyMessage(arg);
 		}
 
 		private enum StatusType
@@ -539,7 +536,7 @@ namespace TordaNia
 			var argument = commandMessage.Arguments as GetConfigurationCommandArguments;
 			if (deviceEnumerator == null || argument.First)
 			{
-				deviceEnumerator = (IDictionaryEnumerator)DeviceSet.Current.Devices.GetEnumerator();
+				deviceEnumerator = DeviceSet.Current.Devices.GetEnumerator();
 			}
 
 			var fwVersion = new HWFWVersionInformation(new VersionInformation(0xaa, 0xaa), new VersionInformation(0xaa, 0xaa));
@@ -830,8 +827,7 @@ namespace TordaNia
             var clientCert =
                 new X509Certificate2(Path.Combine(Path.GetDirectoryName(Uri.UnescapeDataString(executingAssemblyPath.Path)), "rx7.pfx"),
                     "<pfx-password>");
-            var clientCertificateCollection = new X509CertificateCollection(new[] {clientCert});
-            return clientCertificateCollection;
+            return new X509CertificateCollection(new[] {clientCert});
         }
 	    private Stream GoEncrypted(NetworkStream stream)
 		{

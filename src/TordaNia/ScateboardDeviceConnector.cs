@@ -19,10 +19,10 @@ namespace TordaNia
 
 		/// <summary>
 		/// dispatches a command packet to the receiving CommandMessageReceived event, which
-		/// should have a handler that sets up the current command packet (via SetCurrentCommandPacket)
-		/// and ensures that SendCommandReply is eventually called.
+		/// should have a handler that calls SendCommandReply before it returns: the packet is the
+		/// current command packet only while the event runs.
 		/// 
-		/// returns true if the command could be dispatched (because no command packets are waiting),
+		/// returns true if the command could be dispatched (because no other command is being handled),
 		/// otherwise false.
 		/// </summary>
 		public bool SendCommandToDevice(ScateboardPacket packet)
@@ -90,9 +90,9 @@ namespace TordaNia
 			ByteCount = HeaderSize;
 		}
 
-		public ScateboardPacket(byte[] message)
+		public ScateboardPacket(byte[] packetBytes)
 		{
-			System.IO.BinaryReader br = new System.IO.BinaryReader(new System.IO.MemoryStream(message));
+			System.IO.BinaryReader br = new System.IO.BinaryReader(new System.IO.MemoryStream(packetBytes));
 			ByteCount = br.ReadByte();
 			PacketType = br.ReadByte();
 			PacketID = br.ReadUInt32();

@@ -149,9 +149,9 @@ namespace Station
             Console.WriteLine("        more={0}", bytes[0] != 0);
             for (int i = 0; i < bytes[1]; i++)
             {
-                int o = 2 + 22 * i;
+                int offset = 2 + 22 * i;
                 Console.WriteLine("        bus={0} device={1} type={2} port={3} position={4}",
-                    (CdmpBusType)bytes[o], (ulong)UInt40.FromByteArray(bytes, o + 1), BitConverter.ToUInt16(bytes, o + 6), bytes[o + 8], bytes[o + 9]);
+                    (CdmpBusType)bytes[offset], (ulong)UInt40.FromByteArray(bytes, offset + 1), BitConverter.ToUInt16(bytes, offset + 6), bytes[offset + 8], bytes[offset + 9]);
             }
         }
 
