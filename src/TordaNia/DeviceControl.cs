@@ -155,7 +155,7 @@ namespace TordaNia
         }
 
 
-        public virtual DeviceCommandDispatchEntry[] DispatchEntries { get { return pde; } }
+        public virtual DeviceCommandDispatchEntry[] DispatchEntries { get { return commandDispatchEntries; } }
 
         public DeviceControl( uint DeviceID, DeviceAttribute attr ) : this()
         {
@@ -168,7 +168,7 @@ namespace TordaNia
 
         public virtual LegacyDeviceCommandDispatchEntry[] LegacyDeviceDispatchEntries
         {
-            get { return lpde; }
+            get { return legacyCommandDispatchEntries; }
         }
 
         public virtual void GetObjectData( SerializationInfo info, StreamingContext context )
@@ -295,7 +295,7 @@ namespace TordaNia
             }
         }
 
-        private static readonly LegacyDeviceCommandDispatchEntry[] lpde =
+        private static readonly LegacyDeviceCommandDispatchEntry[] legacyCommandDispatchEntries =
             {
                 new LegacyDeviceCommandDispatchEntry( LegacyFlashCommandCodes.DCHPic16WriteWord, "DCHPic16WriteWord" ),
                 new LegacyDeviceCommandDispatchEntry( LegacyFlashCommandCodes.DCHPic16ReadWord, "DCHPic16ReadWord" ),
@@ -306,7 +306,7 @@ namespace TordaNia
                 new LegacyDeviceCommandDispatchEntry( LegacyFlashCommandCodes.Pic18WriteFirst32, "Pic18WriteSecond32" )
             };
 
-        private static readonly DeviceCommandDispatchEntry[] pde =
+        private static readonly DeviceCommandDispatchEntry[] commandDispatchEntries =
             {
                 new DeviceCommandDispatchEntry("FL","DCHStartLegacyFlashMode"),
                 new DeviceCommandDispatchEntry("RB","DCHReboot"),

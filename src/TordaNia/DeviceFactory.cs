@@ -100,7 +100,7 @@ namespace TordaNia
         private NumericUpDown numericUpDownInstances;
         private Label label1;
         private Label label2;
-        private Button buttonRandonDeviceID;
+        private Button buttonRandomDeviceID;
 
         private static DeviceDomainInfo[] domainInfo = new DeviceDomainInfo[] 
         { 
@@ -157,8 +157,7 @@ namespace TordaNia
 
             DeviceTypeInfo dti = GetDeviceTypeInfo(dt, busType);
 
-            DeviceControl dc = (DeviceControl)Activator.CreateInstance(dti.Type, new object[] { deviceID, dti.Attribute });
-            return dc;
+            return (DeviceControl)Activator.CreateInstance(dti.Type, new object[] { deviceID, dti.Attribute });
         }
 
         public static DeviceControl CreateDevice(DeviceTypes dt, uint deviceID)
@@ -170,8 +169,7 @@ namespace TordaNia
 
             DeviceTypeInfo dti = GetDeviceTypeInfo(dt);
 
-            DeviceControl dc = (DeviceControl)Activator.CreateInstance(dti.Type, new object[] { deviceID, dti.Attribute });
-            return dc;
+            return (DeviceControl)Activator.CreateInstance(dti.Type, new object[] { deviceID, dti.Attribute });
         }
 
 
@@ -290,7 +288,7 @@ namespace TordaNia
             this.numericUpDownInstances = new System.Windows.Forms.NumericUpDown();
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
-            this.buttonRandonDeviceID = new System.Windows.Forms.Button();
+            this.buttonRandomDeviceID = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownDeviceID)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numericUpDownInstances)).BeginInit();
             this.SuspendLayout();
@@ -427,15 +425,15 @@ namespace TordaNia
             this.label2.Text = "Instance(s) of this device";
             this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // buttonRandonDeviceID
+            // buttonRandomDeviceID
             // 
-            this.buttonRandonDeviceID.Location = new System.Drawing.Point(203, 77);
-            this.buttonRandonDeviceID.Name = "buttonRandonDeviceID";
-            this.buttonRandonDeviceID.Size = new System.Drawing.Size(151, 23);
-            this.buttonRandonDeviceID.TabIndex = 13;
-            this.buttonRandonDeviceID.Text = "Random Device ID";
-            this.buttonRandonDeviceID.UseVisualStyleBackColor = true;
-            this.buttonRandonDeviceID.Click += new System.EventHandler(this.buttonRandomDeviceID_Click);
+            this.buttonRandomDeviceID.Location = new System.Drawing.Point(203, 77);
+            this.buttonRandomDeviceID.Name = "buttonRandomDeviceID";
+            this.buttonRandomDeviceID.Size = new System.Drawing.Size(151, 23);
+            this.buttonRandomDeviceID.TabIndex = 13;
+            this.buttonRandomDeviceID.Text = "Random Device ID";
+            this.buttonRandomDeviceID.UseVisualStyleBackColor = true;
+            this.buttonRandomDeviceID.Click += new System.EventHandler(this.buttonRandomDeviceID_Click);
             // 
             // DeviceFactory
             // 
@@ -443,7 +441,7 @@ namespace TordaNia
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.CancelButton = this.buttonCancel;
             this.ClientSize = new System.Drawing.Size(367, 225);
-            this.Controls.Add(this.buttonRandonDeviceID);
+            this.Controls.Add(this.buttonRandomDeviceID);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.numericUpDownInstances);
@@ -473,13 +471,13 @@ namespace TordaNia
         private void buttonCreate_Click(object sender, System.EventArgs e)
         {
             DeviceTypeInfo dti = (DeviceTypeInfo)comboBoxDeviceType.SelectedItem;
-            uint deviceID = (uint)SerialNumberManager.GetNextAvailableSerialNumber((UInt40)Decimal.ToUInt32(numericUpDownDeviceID.Value), (UInt40)0xffffffffu, false);
+            uint deviceID = (uint)SerialNumberManager.GetNextAvailableSerialNumber(Decimal.ToUInt32(numericUpDownDeviceID.Value), UInt32.MaxValue, false);
             if (checkBoxRememberDomain.Checked)
             {
                 PyxiSimForm.Options.General.deviceDomainPreference = ((DeviceDomainInfo)comboBoxDomainFilter.SelectedItem).domainFlags;
             }
 
-            if (SerialNumberManager.SerialNumberIsAllocated((UInt40)deviceID))
+            if (SerialNumberManager.SerialNumberIsAllocated(deviceID))
             {
                 MessageBox.Show(String.Format("A Device with device ID {0} already exists.", deviceID),
                                 "Creation Error",
@@ -490,12 +488,12 @@ namespace TordaNia
             {
                 if (dti != null)
                 {
-                    SerialNumberManager.AllocateSerialNumber((UInt40)deviceID);
+                    SerialNumberManager.AllocateSerialNumber(deviceID);
                     NewDevices.Add((DeviceControl)Activator.CreateInstance(dti.Type, new object[] { deviceID, dti.Attribute }));
                     LastUsedDeviceID = deviceID;
-                    for (int i = Decimal.ToInt32(numericUpDownInstances.Value), j = 1; j < i; j++)
+                    for (int instanceCount = Decimal.ToInt32(numericUpDownInstances.Value), j = 1; j < instanceCount; j++)
                     {
-                        deviceID = (uint)SerialNumberManager.GetNextAvailableSerialNumber((UInt40)Decimal.ToUInt32(numericUpDownDeviceID.Value), (UInt40)0xffffffffu, true);
+                        deviceID = (uint)SerialNumberManager.GetNextAvailableSerialNumber(Decimal.ToUInt32(numericUpDownDeviceID.Value), UInt32.MaxValue, true);
                         NewDevices.Add((DeviceControl)Activator.CreateInstance(dti.Type, new object[] { deviceID, dti.Attribute }));
                         LastUsedDeviceID = deviceID;
                     }

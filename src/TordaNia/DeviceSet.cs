@@ -61,7 +61,7 @@ namespace TordaNia
 				TreeNode parentNode = currentNode.Parent;
 				settings.Connection.DisconnectDevice(device);
 				_devices.Remove(device.DeviceID);
-				SerialNumberManager.FreeSerialNumber((UInt40)(ulong)device.DeviceID);
+				SerialNumberManager.FreeSerialNumber(device.DeviceID);
 				PyxiSimForm.ActiveForm.panelDevice.Controls.Remove(device);
 				device.StatusChange -= new DeviceEventHandler(OnDeviceStatusChange);
 				currentNode.Parent.Nodes.Remove(currentNode);
@@ -71,7 +71,7 @@ namespace TordaNia
 				}
 				device.DeviceID = newDeviceID;
 				AddDevice(device);
-				SerialNumberManager.AllocateSerialNumber((UInt40)(ulong)newDeviceID);
+				SerialNumberManager.AllocateSerialNumber(newDeviceID);
 				return true;
 			}
 
@@ -169,7 +169,7 @@ namespace TordaNia
 		public uint NextAvailableDeviceID(uint startID)
 		{
 			UInt40 nextAvailableSerialNumber =
-				SerialNumberManager.GetNextAvailableSerialNumber((UInt40)(ulong)startID, (UInt40)0xFFFFFFFFul, false);
+				SerialNumberManager.GetNextAvailableSerialNumber(startID, UInt32.MaxValue, false);
 			return (uint)(ulong)nextAvailableSerialNumber;
 		}
 
@@ -357,7 +357,7 @@ namespace TordaNia
 				settings.Connection.DisconnectDevice(deviceControl);
 				// remove from our private structure
 				_devices.Remove(deviceControl.DeviceID);
-				SerialNumberManager.FreeSerialNumber((UInt40)(ulong)deviceControl.DeviceID);
+				SerialNumberManager.FreeSerialNumber(deviceControl.DeviceID);
 				PyxiSimForm.ActiveForm.panelDevice.Controls.Remove(deviceControl);
 				deviceControl.OnDelete();
 				deviceControl.Dispose();
@@ -538,10 +538,10 @@ namespace TordaNia
 			return returnValue;
 		}
 
-		public DeviceControl GetDevice(UInt32 deviceID, bool adjustLowSppedID=true)
+		public DeviceControl GetDevice(UInt32 deviceID, bool adjustLowSpeedID=true)
 		{
 			DeviceControl returnValue = null;
-			if (adjustLowSppedID)
+			if (adjustLowSpeedID)
 			{
 				deviceID = Current.AdjustLowSpeedID(deviceID);
 			}

@@ -216,8 +216,8 @@ namespace TordaNia
 
 		private void comboBoxDBSync_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			string name=((DatabaseSyncAttribute)comboBoxDBSync.SelectedItem).Description;
-			dbs=Options.GetDatabaseSyncInstance(name);
+			string description=((DatabaseSyncAttribute)comboBoxDBSync.SelectedItem).Description;
+			dbs=Options.GetDatabaseSyncInstance(description);
 			if(dbs!=null)
 			{
 				buttonDBSSettings.Enabled=dbs.HasOptions;

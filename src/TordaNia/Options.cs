@@ -97,7 +97,7 @@ namespace TordaNia
 
 			public UInt40 LastUsed(PocketType type)
 			{
-				return (UInt40)(type == PocketType.Legacy ? this.cubieLastUsed : this.cubieIILastUsed);
+				return type == PocketType.Legacy ? this.cubieLastUsed : this.cubieIILastUsed;
 			}
 
 			public bool AllowDuplicateSerialNumbers(PocketType type)
@@ -247,7 +247,7 @@ namespace TordaNia
 		}
 		#endregion
 
-		#region GetCubiePropertiesViewer
+		#region GetCubiePropertiesViewerType
 		public static Type GetCubiePropertiesViewerType(string description)
 		{
 			Type viewerType = null;
@@ -277,16 +277,16 @@ namespace TordaNia
 		#region CubiePropertiesViewerCanFormat
 		public static bool CubiePropertiesViewerCanFormat(string description)
 		{
-			bool b = false;
+			bool canFormat = false;
 			try
 			{
-				b = (bool)GetCubiePropertiesViewerType(description).InvokeMember("CanFormat", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty, null, null, null);
+				canFormat = (bool)GetCubiePropertiesViewerType(description).InvokeMember("CanFormat", BindingFlags.Static | BindingFlags.Public | BindingFlags.GetProperty, null, null, null);
 			}
 			catch (MissingMethodException)
 			{
 				// do nothing, it is not static
 			}
-			return b;
+			return canFormat;
 		}
 
 		public bool PropertiesViewerCanFormat

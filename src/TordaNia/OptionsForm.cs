@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using BraraZo.Dispensing.DeviceManagement.DeviceCommunication;
 
 namespace TordaNia
 {
@@ -59,9 +60,9 @@ namespace TordaNia
             this.checkBoxInsertOnDrop.Checked = options.Cubie.insertOnDrop;
             this.checkBoxAutoSetToNotify.Checked = options.Cubie.autoSetOpenToNotify;
             this.numericUpDownCubieLastUsed.Minimum = 1M;
-            this.numericUpDownCubieLastUsed.Maximum = 0xffffffffL;
+            this.numericUpDownCubieLastUsed.Maximum = UInt32.MaxValue;
             this.numericUpDownCubieIILastUsed.Minimum = 1M;
-            this.numericUpDownCubieIILastUsed.Maximum = 0xffffffffffL;
+            this.numericUpDownCubieIILastUsed.Maximum = UInt40.MaxValue;
             this.numericUpDownCubieLastUsed.Enabled = this.checkBoxIncrementCubieFromLast.Checked = options.Cubie.incrementCubieFromLastUsed;
             this.numericUpDownCubieIILastUsed.Enabled = this.checkBoxIncrementCubieIIFromLast.Checked = options.Cubie.incrementCubieIIFromLastUsed;
             this.numericUpDownCubieLastUsed.Value = options.Cubie.cubieLastUsed;
@@ -71,10 +72,10 @@ namespace TordaNia
             this.comboBoxCubiePropertiesViewer.DataSource = Options.cubiePropertiesViewers;
             if (options.Cubie.propertiesViewer != string.Empty)
             {
-                int num;
-                if ((num = this.comboBoxCubiePropertiesViewer.FindString(options.Cubie.propertiesViewer)) != -1)
+                int index;
+                if ((index = this.comboBoxCubiePropertiesViewer.FindString(options.Cubie.propertiesViewer)) != -1)
                 {
-                    this.comboBoxCubiePropertiesViewer.SelectedIndex = num;
+                    this.comboBoxCubiePropertiesViewer.SelectedIndex = index;
                 }
             }
             this.checkBoxAutoFormat.Checked = options.Cubie.autoFormatCubies;

@@ -271,10 +271,10 @@ public class DesktopToolbar : System.Windows.Forms.Form
 			{
                 if (DeviceSet.Current.CurrentDevice != null)
                 {
-                    var pyxisDevice = DeviceSet.Current.CurrentDevice as ITargetable;
-                    if (pyxisDevice != null)
+                    var targetable = DeviceSet.Current.CurrentDevice as ITargetable;
+                    if (targetable != null)
                     {
-                        pyxisDevice.OpenToTarget();
+                        targetable.OpenToTarget();
                     }
                 }
 			}
@@ -404,9 +404,9 @@ public class DesktopToolbar : System.Windows.Forms.Form
         public DeviceBusType BusType { get { return busType; } set { busType = value; } }
 
 
-        private static DeviceCommandDispatchEntry[] pde = new DeviceCommandDispatchEntry[]{};
+        private static DeviceCommandDispatchEntry[] commandDispatchEntries = new DeviceCommandDispatchEntry[]{};
 
-        public virtual DeviceCommandDispatchEntry[] DispatchEntries { get { return pde; } }
+        public virtual DeviceCommandDispatchEntry[] DispatchEntries { get { return commandDispatchEntries; } }
 
     }
 
