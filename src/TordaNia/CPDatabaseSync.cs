@@ -251,7 +251,7 @@ namespace TordaNia {
                 f.ConnectionString = connectionString;
                 f.RefreshInterval = refreshInterval;
                 f.EnableInventoryCues = enableInventoryCues;
-                return (Form)f;
+                return f;
             }
         }
 
@@ -351,7 +351,7 @@ namespace TordaNia {
                     return correlateTypes[i].pbType;
                 }
             }
-            return 0;
+            return DeviceTypes.Undefined;
         }
 
 
@@ -682,7 +682,7 @@ namespace TordaNia {
             UInt40 serialNumber = Cubie.GetNextSerialNumber(PocketType.Legacy);
 
             byte deviceSize = Convert.ToByte(row["DeviceSize"]);
-            Cubie cubie = new Cubie((PocketType)1, deviceSize, 1, serialNumber);
+            Cubie cubie = new Cubie(PocketType.Legacy, deviceSize, 1, serialNumber);
 
             int latchPosition = (int)row["LatchPosition"];
             // offset by one, as the legacy driver does
@@ -862,7 +862,7 @@ namespace TordaNia {
 
                         if (dt != DeviceTypes.DEVICE_TYPE_UNKNOWN) {
                             if (subDeviceID != 0 && dt != DeviceTypes.DEVICE_TYPE_JITTERBUG) {
-                                if ((int)dt == (int)DeviceTypes.DEVICE_TYPE_MEDSTATION_MANAGER) {
+                                if (dt == DeviceTypes.DEVICE_TYPE_MEDSTATION_MANAGER) {
                                     if (!deviceSet.HasDevice(deviceID)) {
                                         DeviceControl deviceControl =
                                           CreateDevice(DeviceTypes.DEVICE_TYPE_RM_FLEXBAR, deviceID);

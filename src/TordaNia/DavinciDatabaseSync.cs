@@ -23,11 +23,11 @@ namespace TordaNia {
         {
             public readonly SystemBusDeviceType DeviceType;
             public readonly DeviceFormFactor? FormFactor;
-            public readonly DeviceTypes BusDeviceType;
+            public readonly DeviceTypes SimulatorDeviceType;
             public readonly Func<SystemBusDeviceInfo, DeviceTypes> DeviceTypeFunc; 
             public SystemBusDeviceInfoToDeviceTypeItem(SystemBusDeviceType sbType, DeviceFormFactor? ff, DeviceTypes type, Func<SystemBusDeviceInfo, DeviceTypes> deviceTypeFunc = null)
             {
-                DeviceType = sbType; FormFactor = ff; BusDeviceType = type;  DeviceTypeFunc = deviceTypeFunc;
+                DeviceType = sbType; FormFactor = ff; SimulatorDeviceType = type;  DeviceTypeFunc = deviceTypeFunc;
             }
         }
 
@@ -184,10 +184,10 @@ namespace TordaNia {
             get 
             { 
                 bool show = true;
-                var pdis = GetDispensingDeviceInfo(connectionString);
-                if (pdis.Count == 1)
+                var dispensingDevices = GetDispensingDeviceInfo(connectionString);
+                if (dispensingDevices.Count == 1)
                 {
-                    DeviceInfo = pdis[0];
+                    DeviceInfo = dispensingDevices[0];
                     show = false;
                 }
                 return show;
@@ -269,7 +269,7 @@ namespace TordaNia {
             }
             foreach (SystemBusDeviceInfo box in boxes)
             {
-                Cubie cubie = new Cubie(PocketType.Legacy, box.FormFactor.Width, (Byte) 1, box.DeviceID);
+                Cubie cubie = new Cubie(PocketType.Legacy, box.FormFactor.Width, 1, box.DeviceID);
                 try
                 {
                     device.AddCubie(cubie, box.Position - box.FormFactor.Offset);
@@ -379,8 +379,8 @@ namespace TordaNia {
             byte[] config = new byte[18];
             foreach (var child in children)
             {
-                TrayConfigValue mode = new TrayConfigValue(child.FormFactor.Width, child.FormFactor.Depth);
-                config[child.Position - 1] = mode.Value;
+                TrayConfigValue trayConfig = new TrayConfigValue(child.FormFactor.Width, child.FormFactor.Depth);
+                config[child.Position - 1] = trayConfig.Value;
             }
             device.Configuration = config;
         }
@@ -401,7 +401,7 @@ namespace TordaNia {
                         if (!item.FormFactor.Value.Equals(info.FormFactor))
                             continue;
                     }
-                    return item.BusDeviceType;  
+                    return item.SimulatorDeviceType;  
                 }
             }
             return DeviceTypes.Undefined;
@@ -460,7 +460,7 @@ namespace TordaNia {
         }
         #endregion
 
-        #region Device SyncronizationWith Davinci.DispensingAdapter.Database
+        #region Device Synchronization With Davinci.DispensingAdapter.Database
 
         /// <summary>
         /// Based on the query and list of params, returns all the System Bus Devices via their SystemBusDeviceInfo
@@ -595,11 +595,11 @@ namespace TordaNia {
 
                 PccpConnection.Instance.CabinetControllerSerialNumber = cabinetControllers[0].DeviceID;
 
-                List<SystemBusDeviceInfo> lowerDeviceDes = GetChildDevices(cabinetControllers[0].Key);
-                int numDevices = lowerDeviceDes.Count;
+                List<SystemBusDeviceInfo> childDevices = GetChildDevices(cabinetControllers[0].Key);
+                int numDevices = childDevices.Count;
                 int increment = numDevices != 0 ? 100 / numDevices : 100;
                 int progressCounter = 0;
-                foreach( SystemBusDeviceInfo info in lowerDeviceDes )
+                foreach( SystemBusDeviceInfo info in childDevices )
                 {
                     progressCounter += increment;
                     pd.ShowProgress( "Creating devices...", progressCounter );
@@ -751,10 +751,10 @@ namespace TordaNia {
 
                     try
                     {
-                        using (SqlCommand updateCommand = new SqlCommand(query, sqlConnection))
+                        using (SqlCommand command = new SqlCommand(query, sqlConnection))
                         {
-                            updateCommand.Connection.Open();
-                            using (SqlDataReader reader = updateCommand.ExecuteReader())
+                            command.Connection.Open();
+                            using (SqlDataReader reader = command.ExecuteReader())
                             {
                                 while (reader.Read())
                                 {
