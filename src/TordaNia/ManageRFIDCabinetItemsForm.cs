@@ -140,7 +140,7 @@ namespace TordaNia
 		private void listViewGlobalTags_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
 		{
 			if((e.IsSelected && e.Item.ForeColor == SystemColors.GrayText) // If a loaded item was trying to be selected, cancel the selection
-				|| device.TagList.Count + listViewGlobalTags.SelectedItems.Count > 128) // or if too many tags are being selected
+				|| device.TagList.Count + listViewGlobalTags.SelectedItems.Count > RFIDCabinetDevice.MaxRFIDItems) // or if too many tags are being selected
 			{
 				e.Item.Selected = false;
 			}

@@ -163,7 +163,7 @@ namespace TordaNia
 
         private void ImportBusSimulatorTagList(String filename)
         {
-            DataSet dataBSSet = new DataSet();
+            DataSet busSimulatorDataSet = new DataSet();
             try
             {
                 System.Xml.XmlReaderSettings settings = new System.Xml.XmlReaderSettings();
@@ -171,10 +171,10 @@ namespace TordaNia
                 settings.XmlResolver = null;
                 using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(filename, settings))
                 {
-                    dataBSSet.ReadXml(reader);
+                    busSimulatorDataSet.ReadXml(reader);
                 }
 
-                DataTable rfidTable = dataBSSet.Tables["Tag"];
+                DataTable rfidTable = busSimulatorDataSet.Tables["Tag"];
                 if (rfidTable.Rows.Count != 0)
                 {
                     OrderedSet<UInt64> busRFIDTagList = new OrderedSet<UInt64>();

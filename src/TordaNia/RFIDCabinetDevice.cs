@@ -12,7 +12,6 @@ using System.Text;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 using Microsoft.VisualBasic;
-using Math = System.Math;
 using Wintellect.PowerCollections;
 
 
@@ -329,7 +328,7 @@ namespace TordaNia
 		private OrderedSet<ulong> currentTagIDs = new OrderedSet<ulong>();
 		private OrderedSet<ulong> lastScanList = new OrderedSet<ulong>();
 		private SEOperatingMode seOpMode = SEOperatingMode.LEDLocal;
-		private ScanTiming scanTimings = new ScanTiming(500, 50);
+		private ScanTiming scanTimings = new ScanTiming(defaultScanStartDelay, defaultScanItemInterval);
 
 		#endregion
 
@@ -507,9 +506,9 @@ namespace TordaNia
 		{
 			ExceptionType et = added ? ExceptionType.TagAdded : ExceptionType.TagRemoved;
 
-			byte[] id4 = GetTagBytes(id);
+			byte[] idBytes = GetTagBytes(id);
 
-            this.Connector.SendException(this.DeviceID, et, id4);
+            this.Connector.SendException(this.DeviceID, et, idBytes);
 		}
 
 		private bool scanListChanged;
@@ -645,22 +644,22 @@ namespace TordaNia
 			else
 				id = this.lastScanList[this.currentRequestTagIndex ++];
 
-            byte[] id4 = this.GetTagBytes(id);
+            byte[] idBytes = this.GetTagBytes(id);
 
 			ReturnTagInfo info = ReturnTagInfo.None;
 
 			if(EOL)
 				info |= ReturnTagInfo.PastEndOfList;
 
-			object[] args = { GetStatus(), (byte)totalIDs, (byte)Math.Max(currentRequestTagIndex - 1, 0), (byte)info, id4 };
+			object[] args = { GetStatus(), (byte)totalIDs, (byte)Math.Max(currentRequestTagIndex - 1, 0), (byte)info, idBytes };
 			Connector.SendCommandReply(ErrorCode.Success, args);
 		}
 
         private byte[] GetTagBytes(ulong id)
         {
-            byte[] id4 = BitConverter.GetBytes(id);
-            Array.Reverse(id4);
-			return id4;
+            byte[] idBytes = BitConverter.GetBytes(id);
+            Array.Reverse(idBytes);
+			return idBytes;
         }
 
 		public void DCHControl(byte[] commandMessage)
@@ -739,17 +738,17 @@ namespace TordaNia
 
 		private void SetLEDMode()
 		{
-			EnunciatorMode LEDMode = EnunciatorMode.Off;
+			EnunciatorMode ledMode = EnunciatorMode.Off;
 			SEOperatingMode opMode = this.seOpMode;
 
 			if ((opMode & SEOperatingMode.LEDOff) == SEOperatingMode.LEDOff)
-				LEDMode = EnunciatorMode.Off;
+				ledMode = EnunciatorMode.Off;
 			else  if ((opMode & SEOperatingMode.LEDCycle) == SEOperatingMode.LEDCycle)
-				LEDMode = EnunciatorMode.Cycle;
+				ledMode = EnunciatorMode.Cycle;
 			else  
-				LEDMode = EnunciatorMode.On;
+				ledMode = EnunciatorMode.On;
 
-			this.LEDMode = LEDMode;
+			this.LEDMode = ledMode;
 
             if (LEDLocal())
                 this.LEDMode = unlocked ? EnunciatorMode.On : EnunciatorMode.Off;
@@ -790,12 +789,12 @@ namespace TordaNia
                 Invoke(new voidVoidDelegate(CheckEnunciators));
             else
             {
-                EnunciatorMode LEDMode = this.LEDMode;
+                EnunciatorMode ledMode = this.LEDMode;
 
-                if (LEDMode == EnunciatorMode.Off)
+                if (ledMode == EnunciatorMode.Off)
                     this.radioButtonLED.Checked = false;
 
-                else if (LEDMode == EnunciatorMode.Cycle)
+                else if (ledMode == EnunciatorMode.Cycle)
                 {
                     this.radioButtonLED.Checked = (cycleTimer <= cycleTick);
                     this.enunciatorsTimer.Enabled = true;
@@ -910,8 +909,8 @@ namespace TordaNia
 
 		private void buttonManageRFIDItems_Click(object sender, System.EventArgs e)
 		{
-			ManageRFIDCabinetItemsForm srif = new ManageRFIDCabinetItemsForm(this);
-			srif.ShowDialog();
+			ManageRFIDCabinetItemsForm form = new ManageRFIDCabinetItemsForm(this);
+			form.ShowDialog();
 		}
 
 		protected override void OnOpenClosedChanged()

@@ -2,7 +2,7 @@ using System;
 
 namespace TordaNia {
     /// <summary>
-    /// Status for a rewritten mini tray.
+    /// Scan status of a mini tray.
     /// </summary>
     [Flags]
     public enum ScanStatus0 : byte

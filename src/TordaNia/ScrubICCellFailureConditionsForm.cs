@@ -40,7 +40,7 @@ namespace TordaNia
 
 		public int Frequency
 		{
-			set { numericUpDownFrequency.Value = (decimal) value; }
+			set { numericUpDownFrequency.Value = value; }
 			get { return Decimal.ToInt32(numericUpDownFrequency.Value); }
 		}
 

@@ -432,23 +432,23 @@ namespace TordaNia
             {
                 // process return bin controls
                 bool autoLockOnClose = (value & ControlValue.NoAutoLockReturnBinOnClose) == 0;
-                ReturnBinTimeout rowRelockTimeout = ReturnBinTimeout.Infinite;
+                ReturnBinTimeout returnBinTimeout = ReturnBinTimeout.Infinite;
                 switch (value & ControlValue.ReturnBinTimeoutMask)
                 {
                     case ControlValue.ReturnBinTimeout1Minute:
-                        rowRelockTimeout = ReturnBinTimeout.OneMinute;
+                        returnBinTimeout = ReturnBinTimeout.OneMinute;
                         break;
                     case ControlValue.ReturnBinTimeout2Minutes:
-                        rowRelockTimeout = ReturnBinTimeout.TwoMinutes;
+                        returnBinTimeout = ReturnBinTimeout.TwoMinutes;
                         break;
                     case ControlValue.ReturnBinTimeout4Minutes:
-                        rowRelockTimeout = ReturnBinTimeout.FourMinutes;
+                        returnBinTimeout = ReturnBinTimeout.FourMinutes;
                         break;
                 }
-                bin.SetControl(autoLockOnClose, rowRelockTimeout);
+                bin.SetControl(autoLockOnClose, returnBinTimeout);
 
                 // process grid controls
-                bool preventPocketTransaction = (value & ControlValue.NoHandlePocketTransaction) == 0;
+                bool handleCompleteTx = (value & ControlValue.NoHandlePocketTransaction) == 0;
                 PocketDoorTimeout pocketLockTimeout = PocketDoorTimeout.Infinite;
                 switch (value & ControlValue.PocketDoorTimeoutMask)
                 {
@@ -475,7 +475,7 @@ namespace TordaNia
                         pocketDoorLockDelay = PocketDoorLockDelay.None;
                         break;
                 }
-                grid.SetControl(preventPocketTransaction, pocketLockTimeout, pocketDoorLockDelay);
+                grid.SetControl(handleCompleteTx, pocketLockTimeout, pocketDoorLockDelay);
             }
         }
         public void DCHControl(byte[] commandMessage)
@@ -502,7 +502,7 @@ namespace TordaNia
         {
             ErrorCode errorCode = ErrorCode.Success;
             byte position0 = commandMessage[2];
-            if (position0 != 0xFF && position0 >= NumPockets)
+            if (position0 != ScrubICGridControl.LockAllDoorsValue && position0 >= NumPockets)
                 errorCode = ErrorCode.IllegalValue;
             else
                 grid.LockPocketDoor(position0);
@@ -566,9 +566,9 @@ namespace TordaNia
         public void DCHOpenCabinet(byte[] commandMessage)
         {
             byte value = commandMessage[2];
-            if ((value & 0x01) != 0)
+            if ((value & (byte)OpenCabinetValue.OpenLeftCabinet) != 0)
                 LeftCabinetOpen = true;
-            if ((value & 0x02) != 0)
+            if ((value & (byte)OpenCabinetValue.OpenRightCabinet) != 0)
                 RightCabinetOpen = true;
             Connector.SendCommandReply(ErrorCode.Success, new object[] { GetCabinetStatus() });
         }

@@ -374,7 +374,7 @@ namespace TordaNia
 
         private void LEDsTimer_Tick(object sender, EventArgs e)
         {
-            byte[] status = GetAllPocketStatus(AllPocketStatusType.LatchStatus);
+            byte[] latchStatus = GetAllPocketStatus(AllPocketStatusType.LatchStatus);
             byte[] doorStatus = GetAllPocketStatus(AllPocketStatusType.DoorStatus);
 
             for (int i = 0; i < 9; i++)
@@ -382,7 +382,7 @@ namespace TordaNia
                 // toggle state and combine with current state
                 if (blinkOff)
                 {
-                    leds[i] = (byte)(((~LEDControlRemote[i]) & (status[i] | doorStatus[i])) |
+                    leds[i] = (byte)(((~LEDControlRemote[i]) & (latchStatus[i] | doorStatus[i])) |
                         ((LEDControlRemote[i]) & (LEDControlOn[i] ^ LEDControlFlash[i])));
                 }
                 else
@@ -576,8 +576,7 @@ namespace TordaNia
 
         public void LockPocketDoor(byte pocketNumber0)
         {
-            // 255 means all
-            if (pocketNumber0 == 255)
+            if (pocketNumber0 == LockAllDoorsValue)
             {
                 foreach (ScrubICCell cell in cells)
                 {

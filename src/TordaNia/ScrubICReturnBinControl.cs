@@ -146,7 +146,7 @@ namespace TordaNia
         }
 
         /// <summary>
-        /// Return whether anything is in the left through
+        /// Return whether anything is in the left trough
         /// </summary>
         public bool ItemLeft 
         {
@@ -155,7 +155,7 @@ namespace TordaNia
         }
 
         /// <summary>
-        /// Return whether anything is in the right through
+        /// Return whether anything is in the right trough
         /// </summary>
         public bool ItemRight
         {
