@@ -108,7 +108,7 @@ namespace TordaNia
 			buf.Add(0);	// $00 puts the BIU into low speed bus mode.
 			// Add the result of the operation.
 			// Add the requested battery monitor register.
-			if (register == (byte)RegChargingState)
+			if (register == RegChargingState)
 			{
 				BatteryState state = BatteryState.BATTERY_OK;
 				if (this.radioButtonDischarging.Checked)

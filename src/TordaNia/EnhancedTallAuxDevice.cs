@@ -223,7 +223,7 @@ namespace TordaNia {
         /// <summary>
         /// Returns a button for a door from a supplied door flag
         /// </summary>
-        /// <param name="doorFlags"></param>
+        /// <param name="doorFlag"></param>
         /// <returns></returns>
         protected Button GetDoorButton(DoorFlags doorFlag) {
             Button doorButton = null;
@@ -251,14 +251,12 @@ namespace TordaNia {
         /// </summary>
         /// <param name="button"></param>
         protected bool IsOpen(Button button) {
-            bool isOpen;
-            isOpen = (button.Text == "Open");
-            return isOpen;
+            return button.Text == "Open";
         }
         /// <summary>
         /// sets a door control that represents an open device.  
         /// </summary>
-        /// <param name="buttonControl"></param>
+        /// <param name="button"></param>
         /// <param name="open"></param>
         protected void SetOpen(Button button, bool open) {
             button.Text = open ? "Open" : "Closed";

@@ -124,7 +124,7 @@ namespace TordaNia
 		private RadioButton radioButtonFlexbarConfigDrawer;
 		private CheckBox checkBoxPopLatch;
 
-		#region Persistance
+		#region Persistence
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
@@ -142,7 +142,7 @@ namespace TordaNia
 			PopLatch = (bool)info.GetValue("PopLatch", typeof(bool));
 			flexbarSet1.LoadState(info);
 		}
-		#endregion Persistance
+		#endregion Persistence
 
 		#region Constructor
 		public PushToTakeLockDevice(uint DeviceID, DeviceAttribute attr)
@@ -297,7 +297,7 @@ namespace TordaNia
 		#region Event Handlers
 		private void flexbarSet1_ButtonPressed(object sender, TordaNia.Flexbar.ButtonPressedEventArgs args)
 		{
-			if (((DeviceType == 128) || (DeviceType == 131)) || this.unlocked)
+			if (IsTypeOfDoorBoard || this.unlocked)
 			{
 				this.audibleEnunciatorControl1.Beep();
 			}
@@ -314,7 +314,7 @@ namespace TordaNia
 		#region DCH - Device Specific Command Handlers
 		public void DCHLEDSet(byte[] commandMessage)
 		{
-			int LEDNumber = commandMessage[2] & 0x3F;
+			int LEDNumber = commandMessage[2] & (byte)LEDSetCommand.LEDNumberMask;
 
 			flexbarSet1.SetLED(LEDNumber);
 			Connector.SendCommandReply(ErrorCode.Success,null);
@@ -556,7 +556,7 @@ namespace TordaNia
 				case LEValue.LEDSolid:
 					flexbarSet1.SetLEDs(FlexbarSet.LEDMode.On);
 					break;
-				case LEValue.LEDMask:
+				case LEValue.LEDOff:
 					flexbarSet1.SetLEDs(FlexbarSet.LEDMode.Off);
 					break;
 				case LEValue.LEDNoChange:
@@ -602,7 +602,7 @@ namespace TordaNia
 				laStatus |= LAStatus.DoorOpen;
 			}
 
-			bytes.Add((byte)((int)laStatus));
+			bytes.Add((byte)laStatus);
 			bytes.Add((byte)0);
 			bytes.Add((byte)0);
 			bytes.Add((byte)0);

@@ -122,12 +122,12 @@ namespace TordaNia
         public virtual void DCHOpenDoor(byte[] commandMessage)
         {
             ErrorCode status = ErrorCode.Success;
-            Doors openDoors = (Doors)commandMessage[2];
+            Doors doorsToOpen = (Doors)commandMessage[2];
 
             failureConditions.ShouldFail(DeviceFailureType.Open, out status);
             if (status == ErrorCode.Success)
             {
-                PopDoors(openDoors, false);
+                PopDoors(doorsToOpen, false);
             }
 
             Connector.SendCommandReply(status, new object[] { 
@@ -200,16 +200,16 @@ namespace TordaNia
             switch (door)
             {
                 case Doors.Door1:
-                    button = (Button)this.buttonDoor1OpenClosed;
+                    button = this.buttonDoor1OpenClosed;
                     break;
                 case Doors.Door2:
-                    button = (Button)this.buttonDoor2OpenClosed;
+                    button = this.buttonDoor2OpenClosed;
                     break;
                 case Doors.Door3:
-                    button = (Button)this.buttonDoor3OpenClosed;
+                    button = this.buttonDoor3OpenClosed;
                     break;
                 case Doors.Door4:
-                    button = (Button)this.buttonDoor4OpenClosed;
+                    button = this.buttonDoor4OpenClosed;
                     break;
             }
 
@@ -317,7 +317,7 @@ namespace TordaNia
         /// </summary>
         public virtual void DCHGetStatus(byte[] commandMessage)
         {
-            byte doorFlags = (byte)GetDoorStatus();
+            byte doorFlags = GetDoorStatus();
 
             Connector.SendCommandReply(ErrorCode.Success, new object[] {
                 doorFlags, (byte)0
@@ -352,7 +352,7 @@ namespace TordaNia
         protected virtual void OnDeviceClosed(Button button) {
 
             SetOpen(button, false);
-            Connector.SendException(DeviceID, ExceptionType.DoorClosed, (byte)GetDoorNumber(button));
+            Connector.SendException(DeviceID, ExceptionType.DoorClosed, GetDoorNumber(button));
 
             ErrorCode status = ErrorCode.Success; // if a close failure is configured, force the door open again
 

@@ -68,7 +68,7 @@ namespace TordaNia
                 this.radioButtonLED.Visible = false;
             }
             this.enunciatorsTimer = new Timer();
-            this.enunciatorsTimer.Interval = 250;
+            this.enunciatorsTimer.Interval = cycleTick;
             this.enunciatorsTimer.Tick += new EventHandler(this.enunciatorsTimerTick);
             this.buttonOpenClosed.Click += new EventHandler(this.buttonOpenClosed_Click);
         }
@@ -91,8 +91,8 @@ namespace TordaNia
 
         protected byte[] GetStatus(bool getS1)
         {
-            bool flag = (this.keyUnlocked || this.solenoidEnergized) || this.LatchIsAmbiguous;
-            int status = ((this.IsSRM ? (flag ? 0x80 : 0) : (flag ? 0 : 0x80)) | ((this.LEDMode != RemoteManagerDevice.EnunciatorMode.Off) ? 1 : 0)) | ((this.LEDMode != RemoteManagerDevice.EnunciatorMode.Cycle) ? 0 : 2);
+            bool reportUnlocked = (this.keyUnlocked || this.solenoidEnergized) || this.LatchIsAmbiguous;
+            int status = ((this.IsSRM ? (reportUnlocked ? 0x80 : 0) : (reportUnlocked ? 0 : 0x80)) | ((this.LEDMode != RemoteManagerDevice.EnunciatorMode.Off) ? 1 : 0)) | ((this.LEDMode != RemoteManagerDevice.EnunciatorMode.Cycle) ? 0 : 2);
             if (this.LEDLocal)
             {
                 status |= 4;
@@ -307,7 +307,7 @@ namespace TordaNia
                 }
                 else if (this.LEDMode == RemoteManagerDevice.EnunciatorMode.Cycle)
                 {
-                    if (this.cycleTimer < 500)
+                    if (this.cycleTimer < onPhaseDuration)
                     {
                         this.radioButtonLED.Checked = true;
                     }
@@ -326,7 +326,7 @@ namespace TordaNia
                 }
                 else if (this.beeperMode == RemoteManagerDevice.EnunciatorMode.Cycle)
                 {
-                    if (this.cycleTimer < 500)
+                    if (this.cycleTimer < onPhaseDuration)
                     {
                         this.radioButtonBeeper.Checked = true;
                     }
@@ -337,7 +337,7 @@ namespace TordaNia
                 }
                 else if (this.beeperMode == RemoteManagerDevice.EnunciatorMode.Once)
                 {
-                    if (this.beepOnceTimer < 250)
+                    if (this.beepOnceTimer < beepOnceDuration)
                     {
                         this.radioButtonBeeper.Checked = true;
                     }
@@ -372,8 +372,8 @@ namespace TordaNia
             }
             if (this.beeperMode == RemoteManagerDevice.EnunciatorMode.Once)
             {
-                this.beepOnceTimer += 250;
-                if (this.beepOnceTimer > 250)
+                this.beepOnceTimer += cycleTick;
+                if (this.beepOnceTimer > beepOnceDuration)
                 {
                     this.beepOnceTimer = 0;
                 }

@@ -115,7 +115,7 @@ namespace TordaNia
         private void trackBarOpen_ValueChanged(object sender, EventArgs e)
         {
             int pos = trackBarOpen.Value;
-            string text = pos.ToString() + " - " + ((double)(pos * 0.25)).ToString() + "\"";
+            string text = pos.ToString() + " - " + (pos * 0.25).ToString() + "\"";
             toolTipOpen.SetToolTip(trackBarOpen, text);
 
             if (trackBarOpen.Value == 0)

@@ -491,7 +491,6 @@ namespace TordaNia
         }
         public void DCHCalibrateStep1(byte[] commandMessage)
         {
-            const byte refVoltC1 = 253;
             UInt16 temperature = (UInt16)(Convert.ToUInt16((Units == TemperatureUnits.Fahrenheit ?
                 Temperature : CelsiusToFahrenheit(Temperature)) * 2.048 + refVoltC1) * 64);
 
@@ -948,11 +947,11 @@ namespace TordaNia
 
         private void checkBoxLocked_CheckedChanged(object sender, System.EventArgs e)
         {
-            bool locked = !checkBoxLocked.Checked;
-            numericUpDownHighAlarmLimit.Enabled = locked;
-            numericUpDownLowAlarmLimit.Enabled = locked;
-            groupBoxTemperatureUnits.Enabled = locked;
-            numericUpDownAlarmDelay.Enabled = numericUpDownReportInterval.Enabled = locked;
+            bool unlocked = !checkBoxLocked.Checked;
+            numericUpDownHighAlarmLimit.Enabled = unlocked;
+            numericUpDownLowAlarmLimit.Enabled = unlocked;
+            groupBoxTemperatureUnits.Enabled = unlocked;
+            numericUpDownAlarmDelay.Enabled = numericUpDownReportInterval.Enabled = unlocked;
         }
 
         private void timerOneSecond_Tick(object sender, System.EventArgs e)
@@ -1197,9 +1196,9 @@ namespace TordaNia
                 SendTemperatureReport(false);
                 base.Enter();
             }
-            private void SendTemperatureReport(bool cbod)
+            private void SendTemperatureReport(bool changeByOneDegree)
             {
-                srmDevice.SendTemperatureReport((ReportType)(byte)((byte)ReportType.OutOfRange | (byte)(cbod ? ReportType.ChangeByOneDegree : ReportType.None)));
+                srmDevice.SendTemperatureReport(ReportType.OutOfRange | (changeByOneDegree ? ReportType.ChangeByOneDegree : ReportType.None));
                 prevTemperature = srmDevice.Temperature;
             }
             public override void TemperatureParametersChanged(bool forceAlarm)

@@ -1,4 +1,4 @@
 namespace TordaNia
 {
-    public delegate void voidIntBoolDelegate(int p, bool a);
+    public delegate void voidIntBoolDelegate(int pocket, bool toTarget);
 }
