@@ -2,7 +2,7 @@ using System;
 
 namespace TordaNia {
     /// <summary>
-    /// Active drawer statuses fore the MiniDrawerControl's ModuleControlData.
+    /// Active drawer statuses for the MiniDrawerControl's ModuleControlData.
     /// </summary>
     [Flags]
     public enum ActiveStatus0 : byte

@@ -6,7 +6,7 @@ using BraraZo.Dispensing.DeviceManagement.DeviceMessages;
 namespace TordaNia
 {
 	/// <summary>
-	/// This class handles converting carousel control specific communication to
+	/// This class handles converting cabinet controller specific communication to
 	/// device and controller agnostic communication.
 	/// </summary>
 	public class CabinetControllerDeviceConnector : IDeviceConnector
@@ -59,7 +59,7 @@ namespace TordaNia
 		{
 			Byte messageNumber = (byte)((exceptionType == ExceptionType.CommandCompleted)
 							   ? CurrentCommandMessage.MessageNumber : 0);
-			Connection.SendException(deviceID, (byte)messageNumber, exceptionType, exceptionParams);
+			Connection.SendException(deviceID, messageNumber, exceptionType, exceptionParams);
 		}
 
 		/// <summary>
@@ -89,14 +89,14 @@ namespace TordaNia
 			CurrentCommandMessage = commandMessage;
 
 			// construct a byte stream from the command message code and parameters.
-			List<byte> rawCommands = new List<Byte>();
-			rawCommands.AddRange(BitConverter.GetBytes(commandMessage.MessageCode));
+			List<byte> commandBytes = new List<Byte>();
+			commandBytes.AddRange(BitConverter.GetBytes(commandMessage.MessageCode));
 			if (commandMessage.Arguments != null)
-				rawCommands.AddRange(commandMessage.Arguments.GetBytes());
+				commandBytes.AddRange(commandMessage.Arguments.GetBytes());
 
 			/* Send the command message to the device. */
 			if (CommandMessageReceived != null)
-				CommandMessageReceived(this, new DeviceCommandMessageReceivedEventArgs(rawCommands.ToArray()));
+				CommandMessageReceived(this, new DeviceCommandMessageReceivedEventArgs(commandBytes.ToArray()));
 
 			// Now that the command has been received and we've sent it to the device, clear the current command.
 			CurrentCommandMessage = null;

@@ -91,16 +91,16 @@ namespace TordaNia
 		}
 
 		[Browsable(false)]
-		public byte[] GetStatus(int bytes)
+		public byte[] GetStatus(int byteCount)
 		{
-			if (bytes < 1 || bytes > 8)
+			if (byteCount < 1 || byteCount > 8)
 				return null;
 
 			byte currentPocket = (byte)NotchToPocket(currentNotch);
 			byte positionCounter = (byte)(currentNotch * 2);
 			CarouselStatus0 status0 = CarouselStatus0.None;
 			CarouselStatus1 status1 = CarouselStatus1.None;
-			ArrayList status = new ArrayList(bytes);
+			ArrayList status = new ArrayList(byteCount);
 			if ((this.controlByte & CarouselControlByte.ExceptionsEnabled) != 0)
 				status0 |= CarouselStatus0.ExceptionsEnabled;
 			if ((this.controlByte & CarouselControlByte.ExceptionOnEveryNotch) != 0)
@@ -112,7 +112,7 @@ namespace TordaNia
 			if (currentNotch == 0)
 				status0 |= CarouselStatus0.HomeSensor;
 			status.Add((byte)status0);
-			if (bytes > 1)
+			if (byteCount > 1)
 			{
 				if (this.motor.Enabled)
 				{
@@ -121,14 +121,14 @@ namespace TordaNia
 						status1 |= CarouselStatus1.MotorDirectionCW;
 				}
 				status.Add((byte)status1);
-				if (bytes > 2)
+				if (byteCount > 2)
 				{
 					status.Add(currentPocket);
-					if (bytes > 3)
+					if (byteCount > 3)
 					{
 						status.Add(positionCounter);
-						if (bytes > 4)
-							status.AddRange(Array.CreateInstance(typeof(byte), bytes - 4));
+						if (byteCount > 4)
+							status.AddRange(Array.CreateInstance(typeof(byte), byteCount - 4));
 					}
 				}
 			}
@@ -217,7 +217,7 @@ namespace TordaNia
 			return Notches / this.pockets * (pocket - 1);
 		}
 
-		public ErrorCode GotoPocket(int control, int pocket0)
+		public ErrorCode GotoPocket(int drawerControl, int pocket0)
 		{
 			if (pocket0 < 0 || pocket0 > this.pockets - 1)
 				return ErrorCode.IllegalValue;
@@ -225,7 +225,7 @@ namespace TordaNia
 			if (this.open != OpenType.None)
 				return ErrorCode.DrawerOpen;
 
-			this.drawerControl = (OpenType)control;
+			this.drawerControl = (OpenType)drawerControl;
 			MotorPocket(pocket0 + 1, true);
 			return ErrorCode.Success;
 		}
@@ -280,8 +280,8 @@ namespace TordaNia
 		{
 			this.currentNotch += this.motorDirection;
 			if (this.currentNotch < 0)
-				this.currentNotch = 47;
-			else if (this.currentNotch > 47)
+				this.currentNotch = Notches - 1;
+			else if (this.currentNotch > Notches - 1)
 				this.currentNotch = 0;
 
 			if (this.Notch != null)

@@ -75,7 +75,7 @@ namespace TordaNia
             }
         }
 
-        private void tr_Click(object sender, EventArgs e)
+        private void buttonTakeReturn_Click(object sender, EventArgs e)
         {
             FlexbarButton b = sender as FlexbarButton;
             FireButtonPressedEvent(b.ID);
@@ -125,7 +125,7 @@ namespace TordaNia
                 button.TabIndex = x;
                 button.TabStop = true;
                 button.Text = i.ToString("X");
-                button.Click += tr_Click;
+                button.Click += buttonTakeReturn_Click;
                 buttonTakeReturn[i] = button;
             }
 
@@ -195,7 +195,7 @@ namespace TordaNia
         }
 
         /// <summary>
-        /// Configure 8-LED (Demo7a) or 15-LED (Flexbar v3) arrray
+        /// Configure 8-LED (Demo7a) or 15-LED (Flexbar v3) array
         /// </summary>
         public LEDConfiguration LEDConfig
         {
@@ -266,8 +266,8 @@ namespace TordaNia
             for (int i = 0; i < numLEDs; i++)
             {
                 int ledByteNo = i / 8;
-                byte ledbyte = (byte)(1 << i % 8);
-                this.SetLED(i, (ledState[ledByteNo] & ledbyte) != 0 ? true : false);
+                byte ledBit = (byte)(1 << i % 8);
+                this.SetLED(i, (ledState[ledByteNo] & ledBit) != 0 ? true : false);
             }
         }
 

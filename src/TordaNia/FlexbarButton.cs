@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using System.ComponentModel;          //This namespace contains types required to design custom controls.
-using System.Drawing;                 //This namespace contains the Graphics object that displays the progress.
+using System.Drawing;
 using System.Collections;             //This namespace contains collections such as the well-known Hashtable.
 using System.Windows.Forms.VisualStyles;
 
@@ -29,7 +29,7 @@ namespace TordaNia
         /// </summary>
         private int buttonId;
 
-        private bool dark = false;          // True if button is grayed out due to no available failure
+        private bool dark = false;          // True if button is grayed out because its bin has no cue
 
         private Mode mode = Mode.TakeReturn;
 
@@ -70,7 +70,7 @@ namespace TordaNia
         }
 
         /// <summary>
-        /// Where the physical button is masked. i.e. muted color indicates an unavailable failure
+        /// Where the physical button is masked. i.e. muted color indicates a bin without a cue
         /// </summary>
         public bool DrawDark
         {

@@ -49,7 +49,7 @@ namespace TordaNia
         private FlexbarConfigFlags flexbarConfig;
         private string[][] cues;
         private readonly LEDMode[] leds = Enumerable.Repeat(LEDMode.Off, flexbarCount * ledsPerFlexbar).ToArray();
-        private readonly bool[] binsEnabled = Enumerable.Repeat(true, flexbarCount * 8).ToArray();
+        private readonly bool[] binsEnabled = Enumerable.Repeat(true, flexbarCount * Flexbar.numBins).ToArray();
         private bool flashPhaseOn;
 
         public event Flexbar.ButtonPressedEventHandler ButtonPressed;
@@ -182,9 +182,9 @@ namespace TordaNia
 
         private void ShowBin(byte index)
         {
-            Flexbar flexbar = flexbars[index / 8];
-            flexbar.EnableButton((byte)(2 * (index % 8)), binsEnabled[index]);
-            flexbar.EnableButton((byte)(2 * (index % 8) + 1), binsEnabled[index]);
+            Flexbar flexbar = flexbars[index / Flexbar.numBins];
+            flexbar.EnableButton((byte)(2 * (index % Flexbar.numBins)), binsEnabled[index]);
+            flexbar.EnableButton((byte)(2 * (index % Flexbar.numBins) + 1), binsEnabled[index]);
         }
 
         private void ShowLEDs()
@@ -205,7 +205,7 @@ namespace TordaNia
         private void flexbar_ButtonPressed(object sender, Flexbar.ButtonPressedEventArgs args)
         {
             if (ButtonPressed != null)
-                ButtonPressed(this, new Flexbar.ButtonPressedEventArgs(Array.IndexOf(flexbars, sender) * ledsPerFlexbar + args.ID));
+                ButtonPressed(this, new Flexbar.ButtonPressedEventArgs(Array.IndexOf(flexbars, sender) * Flexbar.numButtons + args.ID));
         }
 
         private void InitializeComponent()

@@ -23,7 +23,7 @@ namespace TordaNia
 
 		private ContextMenu contextMenu;
 	
-		private delegate void ConfigureTrayDelegate( int trayNumber, TrayConfigValue tcv, int physicalPosition );
+		private delegate void ConfigureTrayDelegate( int trayIndex, TrayConfigValue tcv, int physicalPosition );
 		private System.ComponentModel.Container components = null;
 
 		public MiniDrawerControl()
@@ -61,7 +61,7 @@ namespace TordaNia
 
 		/// <summary>
 		/// If a drawer is open and the current target isn't reached,
-		/// move it the last specified target.
+		/// move it to the last specified target.
 		/// </summary>
 		public void OpenToTarget()
 		{
@@ -103,7 +103,7 @@ namespace TordaNia
 			int i;
 			for ( i = 0; i < trayCount; i++ )
 			{
-				if ( ( exceptTray == null || (object)exceptTray != (object)trays[i] ) && trays[i].IsOpen )
+				if ( ( exceptTray == null || exceptTray != trays[i] ) && trays[i].IsOpen )
 				{
 					break;
 				}
@@ -140,7 +140,7 @@ namespace TordaNia
 		}
 
 		/// <summary>
-		/// Move specify tray to the specified pocket (1 based). If there are
+		/// Move the specified tray to the specified pocket (1 based). If there are
 		/// multiple positions, it will move to the first position and stop.
 		/// </summary>
 		/// <param name="tray">Tray number (from 1 to the number of trays configured).</param>
@@ -425,12 +425,12 @@ namespace TordaNia
 		/// <summary>
 		/// Specifies the configuration for a single tray and sets that tray to the correct state.
 		/// </summary>
-		/// <param name="trayNumber">The tray to configure.</param>
+		/// <param name="trayIndex">The tray to configure.</param>
 		/// <param name="tcv">The configuration to use.</param>
 		/// <param name="physicalPosition">The location within the deck to use, zero based.</param>
-		private void ConfigureTray( int trayNumber, TrayConfigValue tcv, int physicalPosition )
+		private void ConfigureTray( int trayIndex, TrayConfigValue tcv, int physicalPosition )
 		{
-			MiniTrayButton mtb = trays[trayNumber];
+			MiniTrayButton mtb = trays[trayIndex];
 
 			// count trays
 			if ( tcv.width != 0 )
@@ -449,7 +449,7 @@ namespace TordaNia
 		/// </summary>
 		/// <param name="configuration">Each byte represents a single tray, with each nibble being the width and pocket
 		/// count respectively.</param>
-		/// <param name="ctd">Can be null, otherwise the next parameter is a tray number and the next parameter is
+		/// <param name="ctd">Can be null, otherwise the next parameter is a tray index (0 based) and the next parameter is
 		/// the horizontal position of the drawer (again 0 based).</param>
 		/// <returns>True if the configuration is valid.</returns>
 		private bool ValidateConfiguration( byte[] configuration, ConfigureTrayDelegate ctd )

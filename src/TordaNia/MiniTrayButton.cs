@@ -248,17 +248,17 @@ namespace TordaNia {
 
         #region [---------[ private methods ]---------]
 
-        private void InitializeNud(NumericUpDown nud, string tt, System.EventHandler ceh, out Control ne) {
+        private void InitializeNud(NumericUpDown nud, string toolTipText, System.EventHandler clickHandler, out Control editBox) {
 
-            ne = null;
+            editBox = null;
 
             foreach (Control c in nud.Controls) {
                 if (c is TextBox) {
-                    toolTip.SetToolTip(c, tt);
-                    nud.Click += ceh;
-                    c.Click += ceh;
+                    toolTip.SetToolTip(c, toolTipText);
+                    nud.Click += clickHandler;
+                    c.Click += clickHandler;
                     c.Cursor = Cursors.Hand;
-                    ne = c;
+                    editBox = c;
                 }
             }
         }

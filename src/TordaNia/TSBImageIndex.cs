@@ -1,7 +1,7 @@
 namespace TordaNia
 {
     /// <summary>
-    /// Represents the ToolStripButton image index values.
+    /// Represents the temperature state button image index values.
     /// </summary>
     internal enum TSBImageIndex
     {
